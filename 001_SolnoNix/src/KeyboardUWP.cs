@@ -1,4 +1,3 @@
-using SolnoNix.Core;
 using Xamarin.Forms;
 using SolnoNix.Classes;
 

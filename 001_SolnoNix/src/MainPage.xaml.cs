@@ -1245,7 +1245,7 @@ namespace SolnoNix
 
                 //check purchases
 
-                if (result == PaymentHandler.PaymentResult.BillingSuccess)
+                if (result == PaymentHandler.PaymentResult.Success)
 
                 {
 

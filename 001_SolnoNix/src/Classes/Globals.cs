@@ -1,6 +1,4 @@
-using SolnoNix.Core;
 using SolnoNix.Pages;
-using SolnoNix.Tiles;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -175,6 +175,7 @@ namespace SolnoNix.Classes
             chest_opened,
             chest_boom,
             rip,
+            torbedor,
             chest_coin,
             chest_damageshield,
             chest_doubledamage,

@@ -606,7 +606,7 @@ namespace SolnoNix.Classes
             };
             Label m_StartingLabel = new Label
             {
-                FontSize = Classes.CFont.GetFontSize(Classes.CFont.F_Size.Title),
+                FontSize = CFont.GetFontSize(CFont.F_Size.Title),
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Center,
                 Text = "3",
@@ -756,7 +756,7 @@ namespace SolnoNix.Classes
                 Margin = new Thickness(5),
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
-                FontSize = Classes.CFont.GetFontSize(Classes.CFont.F_Size.Mega),
+                FontSize = CFont.GetFontSize(CFont.F_Size.Mega),
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
                 Text = "",
@@ -767,7 +767,7 @@ namespace SolnoNix.Classes
             {
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
-                FontSize = Classes.CFont.GetFontSize(Classes.CFont.F_Size.Title),
+                FontSize = CFont.GetFontSize(CFont.F_Size.Title),
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
                 Text = "You lost!",

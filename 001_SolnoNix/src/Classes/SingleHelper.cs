@@ -155,7 +155,7 @@ namespace SolnoNix.Classes
                 }
                 // Any result other than PURCHASED, including an exception, is reported as false.
                 int r = (int)await PaymentHandler.HandlePayment(ProductID, true, 1, _this);
-                if (r == (int)PaymentHandler.ResultType.PURCHASED)
+                if (r == (int)PaymentHandler.PaymentResult.Success)
                 {
                     return true;
                 }

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 
 using SolnoNix.Classes;
-using SolnoNix.Classes.Map;
+using static SolnoNix.Classes.Map;
 
 namespace SolnoNix.Controls
 {
@@ -305,7 +305,7 @@ namespace SolnoNix.Controls
 					}
 
 					// Purchase
-					if (await PaymentHandler.HandlePayment(productID, true, allMinigamesIndex, __this) == PaymentHandler.EPaymentResult.Success)
+					if (await PaymentHandler.HandlePayment(productID, true, allMinigamesIndex, __this) == PaymentHandler.PaymentResult.Success)
 					{
 						// Reload all since purchase was successful
 						if (ReloadMinigamesEvent != null)

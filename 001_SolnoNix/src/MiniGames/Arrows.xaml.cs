@@ -10,7 +10,7 @@ using static SolnoNix.Classes.MinigameMapHandler;
 using static SolnoNix.Classes.Sound;
 using static SolnoNix.Classes.MinigameHandler;
 using static SolnoNix.Classes.ImageHandler;
-using static SolnoNix.Classes.PageHandler;
+using static SolnoNix.PageHandler;
 
 namespace SolnoNix.MiniGames
 {

@@ -136,7 +136,7 @@ namespace SolnoNix.MiniGames
 							chosen.LastDrinks = Drinks;
 							MinigameHandler.PreviousAssignedDrinks = Drinks;
 						}
-						PageHandler.HidePage(TAG: "AssignDrinks.HandleAssignment()");
+						PageHandler.HidePage(previous: "AssignDrinks.HandleAssignment()");
 						if (MiniGameWon != null)
 							MiniGameWon(null, new EventArgs());
 						return;

@@ -174,7 +174,7 @@ namespace SolnoNix.MiniGames
 
 		private void GameFinished()
 		{
-			PageHandler.HidePage(TAG: "Chest.GameFinished()");
+			PageHandler.HidePage(previous: "Chest.GameFinished()");
 			// m_Won is false until a reward branch sets it, so finishing without opening the chest
 			// reports a loss.
 			if (m_Won)

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SolnoNix.Classes;
 using Xamarin.Forms;
-using SolnoNix.Classes.Map;
+using static SolnoNix.Classes.Map;
 
 namespace SolnoNix.MiniGames
 {

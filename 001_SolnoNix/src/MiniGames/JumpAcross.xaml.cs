@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SolnoNix.Classes;
-using SolnoNix.Classes.Map;
+using static SolnoNix.Classes.Map;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static SolnoNix.Classes.MinigameMapHandler;

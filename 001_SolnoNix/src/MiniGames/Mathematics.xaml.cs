@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 using SolnoNix.Classes;
 using SolnoNix.Controls;
-using SolnoNix.Classes.Map;
+using static SolnoNix.Classes.Map;
 
 namespace SolnoNix.MiniGames
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using SolnoNix.Classes;
 using SolnoNix.Controls;
-using SolnoNix.Pages.Minigames;
 using Xamarin.Forms;
 using static System.Math;
 using static SolnoNix.Classes.MinigameHandler;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using FrazzApps.Xamarin.Controls.AppRater;
+using FrazzApps.Xamarin.AppRater;
 using SolnoNix.Classes;
 using System.Threading.Tasks;
 using static SolnoNix.Classes.MinigameMapHandler;

@@ -2,7 +2,6 @@ using SolnoNix.Classes;
 using static SolnoNix.Classes.MinigameMapHandler;
 using SolnoNix.Controls;
 using SolnoNix.Pages;
-using SolnoNix.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -409,25 +409,25 @@ namespace SolnoNix.MiniGames
                     RenderPlayer();
                     HandlePlayerAnimation();
 
-                    m_Map.StartingTimer("3");
+                    m_Map.StartingTimer("3", true);
                 });
 
                 await Task.Delay(1000);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    m_Map.StartingTimer("2");
+                    m_Map.StartingTimer("2", true);
                 });
 
                 await Task.Delay(1000);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    m_Map.StartingTimer("1");
+                    m_Map.StartingTimer("1", true);
                 });
 
                 await Task.Delay(1000);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    m_Map.StartingTimer("GO!");
+                    m_Map.StartingTimer("GO!", true);
                 });
 
                 await Task.Delay(1000);
@@ -731,7 +731,7 @@ namespace SolnoNix.MiniGames
                 m_Won = false;
                 ImgWinLose.IsVisible = true;
                 ImgWinLose.Source = Classes.ImageHandler.GetImage(Classes.ImageHandler.Images.text_lose, Classes.ImageHandler.ImageType.Graphics);
-                m_Map.StartingTimerBottom(Classes.Globals.DrinkWord() + " " + Classes.Globals.GetDrinks());
+                m_Map.StartingTimerBottom(Classes.Globals.DrinkWord() + " " + Classes.Globals.GetDrinks(), true);
                 m_Player.PlayerAnim(Classes.MinigameMapHandler.PlayerGFX.Dead);
                 m_Player.Gravity = Classes.MinigameMapHandler.GravityType.None;
             });

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using SolnoNix.iOS;
 using SolnoNix.Classes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace SolnoNix.MiniGames
 {
-	public partial class TrueOrFalse
+	public partial class TrueOrFalse : ContentPage
 	{
 		/// <summary>
 		/// Static, so the numbers drawn so far are shared by every instance of this page and carry
@@ -180,7 +180,7 @@ namespace SolnoNix.MiniGames
 			m_OnPage = true;
 			Sound.PlaySound(Sound.SoundsMP3.bkg_trueorfalse);
 			LblName.Text = MinigameHandler.CurrentPlayer.Name;
-			if (Globals.Language == Globals.Languages.English)
+			if (Globals.Language == Globals.Languages.ENG)
 			{
 				GetEnglishQuestions();
 			}
