@@ -8,7 +8,8 @@
 //       created and taken through OnCreate(null), OnStart and OnResume. Returns once it is resumed.
 //   Phone.Quit()                 ends the app: the main loop stops and the activity is forgotten.
 //   Phone.WaitForExit()          blocks until the main loop has stopped (quit or crash).
-//   Phone.Run(...)               runs code on the main thread; the returned task ends with it.
+//   Phone.Run(...)               runs code (an action, a function, an async function) on the main
+//       thread; the returned task ends with it.
 //   Phone.WaitFor(cond, s)       true once cond (run on the main thread) holds, false after s seconds.
 //   Phone.Page                   the page on screen; Phone.Find<T>(name) an element of it by x:Name.
 //   Phone.Tap / Press / Release / Hold   touch a view (or a named element of the page on screen):
@@ -119,6 +120,11 @@ namespace Android
         public static Task Run(Action action)
         {
             return Run(() => { action(); return true; });
+        }
+
+        public static async Task Run(Func<Task> func)
+        {
+            await await Run<Task>(func);
         }
 
         public static Task<T> Run<T>(Func<T> func)
@@ -259,14 +265,6 @@ namespace Android
             public override void Post(SendOrPostCallback d, object state)
             {
                 Post(() => d(state), 0);
-            }
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (Thread == Thread.CurrentThread)
-                    d(state);
-                else
-                    Phone.Run(() => d(state)).Wait();
             }
 
             public void Stop()
