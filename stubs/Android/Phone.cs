@@ -15,7 +15,7 @@
 //   Phone.Tap / Press / Release / Hold   touch a view (or a named element of the page on screen):
 //       a view whose type has a renderer exported by the app gets the touch through that renderer
 //       (DispatchTouchEvent with Down, then Up), any other view's TapGestureRecognizers fire on Up.
-//       Only a visible, enabled, not input-transparent view can be touched.
+//       Only a visible, enabled, not input-transparent view of the page on screen can be touched.
 //   Phone.Back()                 the back key.
 //   Phone.Answers                answers for the next alerts (true = accept); empty means cancel.
 //   Phone.Output / Printed(text) the lines printed on standard output since Start.
@@ -208,9 +208,13 @@ namespace Android
         static bool Touchable(VisualElement view)
         {
             for (Element e = view; e != null; e = e.Parent)
+            {
+                if (e == Page)
+                    return true;
                 if (e is VisualElement v && (!v.IsVisible || !v.IsEnabled || v.InputTransparent))
                     return false;
-            return view.Parent != null;
+            }
+            return false;
         }
 
         static void Touch(VisualElement view, MotionEventActions action)
