@@ -19,10 +19,7 @@ namespace SolnoNix.Droid
 
         public override bool OnTouchEvent(MotionEvent e)
         {
-            var image = Element as ImageEx;
-            if (image == null)
-                return base.OnTouchEvent(e);
-
+            var image = (ImageEx)Element;
             switch (e.Action)
             {
                 case MotionEventActions.Down:

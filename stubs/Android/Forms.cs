@@ -77,7 +77,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             main.IsPlatformEnabled = true;
             main.Layout(Forms.Screen);
-            Show(((IPageContainer<Page>)main).CurrentPage ?? main);
+            Show((main as IPageContainer<Page>)?.CurrentPage ?? main);
         }
 
         protected override void OnStart()
