@@ -365,7 +365,7 @@ namespace SolnoNix
 
                     for (int i = 0; i <= 7; i++)
                     {
-                        diceIndex = Globals.RandomNumber(1, 6);
+                        diceIndex = Globals.RandomNumber(1, Globals.DiceSides);
 
                         // Any value outside 1..6 falls back to 4 so that an existing dice image
                         // name is always built.
