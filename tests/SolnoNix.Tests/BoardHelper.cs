@@ -7,7 +7,9 @@
 // Map.TravelRoute, taps ImgDice and waits (the roll, walk and countdown take about 8 s) until a
 // page other than GameScreen is on top, and returns it. A locked game's tile opens it as the board
 // does. Start passes the turn and AssignDrinks has no tile action, so neither opens a page.
-// Globals.DiceSides stays 1 afterwards (the app's statics outlive a start).
+// Globals.DiceSides stays 1 afterwards (the app's statics outlive a start). Before the start it
+// unhooks the GameScreens of earlier tests from MinigameHandler's static events (as leaving a game
+// through ExitPage does), or each of them would take the result and pass the turn once more.
 using System.Threading.Tasks;
 using Android;
 using SolnoNix.Classes;
@@ -23,6 +25,7 @@ namespace SolnoNix.Tests
         /// <summary>Starts the app and a board game with the given players; returns the GameScreen.</summary>
         public static async Task<GameScreen> StartGame(int players = 2)
         {
+            MinigameHandler.FinishUnhooking();
             Phone.Start<MainApplication, MainActivity>();
             Map oldMap = Globals.PreviousMap;
             Assert.True(await Phone.WaitFor(() => Phone.Page is MainPage));
