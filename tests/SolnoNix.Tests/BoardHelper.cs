@@ -9,7 +9,8 @@
 // does. Start passes the turn and AssignDrinks has no tile action, so neither opens a page.
 // Globals.DiceSides stays 1 afterwards (the app's statics outlive a start). Before the start it
 // unhooks the GameScreens of earlier tests from MinigameHandler's static events (as leaving a game
-// through ExitPage does), or each of them would take the result and pass the turn once more.
+// through ExitPage does), or each of them would take the result and pass the turn once more, and
+// clears what an earlier test may have left pending (drinks for WaitingPage, an open ExitPage).
 using System.Threading.Tasks;
 using Android;
 using SolnoNix.Classes;
@@ -26,6 +27,8 @@ namespace SolnoNix.Tests
         public static async Task<GameScreen> StartGame(int players = 2)
         {
             MinigameHandler.FinishUnhooking();
+            MinigameHandler.PreviousAssignedDrinks = 0;
+            Globals.IsExiting = false;
             Phone.Start<MainApplication, MainActivity>();
             Map oldMap = Globals.PreviousMap;
             Assert.True(await Phone.WaitFor(() => Phone.Page is MainPage));
