@@ -85,5 +85,27 @@ namespace SolnoNix.Tests
             await Closed(typeof(Remember));
             Assert.Equal((1, 0, 0), (p.Wins, p.Losses, p.TotalDrinks));
         }
+
+        [Fact]
+        public async Task TimingThreeStopsNearTheTargetsWin()
+        {
+            var p = await Open(() => new Timing());
+            Assert.True(await Phone.WaitFor(() => Phone.Page is Timing));
+            await Task.Delay(3100);
+            await Phone.Tap("ImgStart");
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.True(await Phone.WaitFor(() => Phone.Find<Label>("LblTimer").Text?.Contains("on:") == true));
+                var target = double.Parse(await Phone.Run(() => Phone.Find<Label>("LblTimer").Text.Split('\n').Last()));
+                await Task.Delay(600);
+                await Phone.Tap("ImgBegin");
+                Assert.True(await Phone.WaitFor(() => double.TryParse(Phone.Find<Label>("LblTimer").Text, out var t) && t >= target - 0.05));
+                await Phone.Tap("ImgStop");
+            }
+            Assert.True(await Phone.WaitFor(() => Phone.Find<View>("ImgFinish").IsVisible));
+            await Phone.Tap("ImgFinish");
+            await Closed(typeof(Timing));
+            Assert.Equal((1, 0, 0), (p.Wins, p.Losses, p.TotalDrinks));
+        }
     }
 }
