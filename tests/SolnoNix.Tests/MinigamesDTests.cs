@@ -107,5 +107,37 @@ namespace SolnoNix.Tests
             await Closed(typeof(Timing));
             Assert.Equal((1, 0, 0), (p.Wins, p.Losses, p.TotalDrinks));
         }
+
+        // True when marker 0 (across) or 1 (up) stands where the shot meets the target's middle.
+        static bool Aim(Grid board, int marker)
+        {
+            double ts = board.WidthRequest / 50, tsy = board.HeightRequest / 25;
+            var images = board.Children.OfType<Image>();
+            var target = images.First(v => Look(v.Source)?.Contains("shield_target") == true).Margin;
+            var m = images.Where(v => v.BackgroundColor == Color.Black).ElementAt(marker).Margin;
+            return marker == 0 ? Math.Round(((target.Left + 3 * ts - 6 * ts) / 1.5 + 10 * ts - 10) / ts) == Math.Round(m.Left / ts)
+                : Math.Round(13 - (19 * tsy - target.Top - 3 * ts) / (1.5 * tsy)) == Math.Round(m.Top / tsy);
+        }
+
+        [Fact]
+        public async Task SlingShotAimedShotsWin()
+        {
+            var p = await Open(() => new SlingShot());
+            Assert.True(await Phone.WaitFor(() => Phone.Page is SlingShot));
+            await Phone.Tap("ImgStart");
+            await Task.Delay(4500);
+            var board = await Phone.Run(() => Phone.Find<Grid>("PnlGameBoard"));
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.True(await Phone.WaitFor(() => Aim(board, 0)));
+                await Phone.Tap("ImgBoard");
+                await Task.Delay(550);
+                Assert.True(await Phone.WaitFor(() => Aim(board, 1)));
+                await Phone.Tap("ImgBoard");
+                await Task.Delay(2600);
+            }
+            await Closed(typeof(SlingShot));
+            Assert.Equal((1, 0, 0), (p.Wins, p.Losses, p.TotalDrinks));
+        }
     }
 }
