@@ -13,10 +13,8 @@ namespace SolnoNix.Tests
     public class MinigamesATests
     {
         // Opens the game from its tile; returns the page and the player whose turn it is.
-        // The boards of earlier starts in this process still listen to the static events: unhook them.
         static async Task<(Page, Player)> Open(Map.ETileType type, int players = 2)
         {
-            MinigameHandler.FinishUnhooking();
             var page = await BoardHelper.OpenFromTile(type, players);
             return (page, await Phone.Run(() => { MinigameHandler.DrinksAlreadyAdded = false; return MinigameHandler.CurrentPlayer; }));
         }
