@@ -196,6 +196,8 @@ namespace SolnoNix.Tests
             var map = Globals.PreviousMap;
             await Phone.Tap("ImgCloseGame");
             await On<ExitPage>();
+            await Phone.Tap("ImgSound");
+            await Until(() => Application.Current.Properties["SFX"] is false);
             await Task.Delay(3100);
             await Phone.Tap("ImgResume");
             await On<GameScreen>();
