@@ -12,9 +12,9 @@ namespace SolnoNix.Tests
 {
     public class MinigamesMenuTests
     {
-        static async Task<View[]> OpenMenu()
+        static async Task<View[]> OpenMenu(string home = null)
         {
-            Phone.Start<MainApplication, MainActivity>();
+            Phone.Start<MainApplication, MainActivity>(home);
             await Phone.Tap("BtnMinigames");
             Assert.True(await Phone.WaitFor(() => Phone.Page is PlayGamePageEx && Phone.Find<StackLayout>("PnlItems").Children.Count > 2));
             return await Phone.Run(() => Phone.Find<StackLayout>("PnlItems").Children.ToArray());
@@ -25,14 +25,18 @@ namespace SolnoNix.Tests
         [Fact]
         public async Task ListShowsEveryGameLockedOnesWithPurchaseNewsletterFirstRestoreLast()
         {
-            var items = await OpenMenu();
+            Phone.Start<MainApplication, MainActivity>();
+            await Phone.Run(() => { Application.Current.Properties["Highscore|Runner"] = 12; return Application.Current.SavePropertiesAsync(); });
+            var items = await OpenMenu(Phone.Home);
             Assert.Equal(4, Globals.Players.Count);
             Assert.IsType<SubscribeItem>(items[0]);
             Assert.IsType<RestoreItem>(items[items.Length - 1]);
             Assert.Equal(19, items.OfType<MinigameItem>().Count());
+            Assert.Equal(11, items.OfType<MinigameItem>().Count(i => i.LblDisabled.Text == "Locked"));
             var moles = Item(items, "Moles");
             Assert.True(moles.LblDisabled.IsVisible && moles.LblDisabled.Text == "Locked" && moles.BtnPurchase.IsVisible && !moles.BtnStart.IsVisible);
             Assert.Equal("Highscore: 0", moles.LblHighscore.Text);
+            Assert.Equal("Highscore: 12", Item(items, "Runner").LblHighscore.Text);
             var flags = Item(items, "Flags");
             Assert.True(!flags.LblDisabled.IsVisible && flags.BtnStart.IsVisible && !flags.BtnPurchase.IsVisible);
         }
