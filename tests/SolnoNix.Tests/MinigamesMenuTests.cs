@@ -129,5 +129,30 @@ namespace SolnoNix.Tests
             Assert.Empty(Globals.Players);
             Assert.True(await Phone.Run(() => Phone.Page is MainPage && Phone.Page.Navigation.NavigationStack.Count == 1));
         }
+
+        [Fact]
+        public async Task DisablingAGameThroughItsIconSavesItAndTheRandomTileSkipsIt()
+        {
+            MinigameHandler.FinishUnhooking(); // as BoardHelper.StartGame: earlier tests' boards let go
+            Globals.IsExiting = false;
+            var items = await OpenMenu();
+            await Phone.Run(() => { foreach (var g in MinigameHandler.GameStatuses.Where(g => g.TileType != Map.ETileType.Flags)) Application.Current.Properties["Enabled|" + g.TileType] = g.TileType == Map.ETileType.TrueOrFalse; });
+            var tf = Item(items, "True or False");
+            Phone.Answers.Enqueue(true);
+            await Phone.Tap(tf.ImgIcon);
+            Assert.True(await Phone.WaitFor(() => tf.LblDisabled.IsVisible && tf.LblDisabled.Text == "Disabled"));
+            Assert.False(await Phone.Run(() => (bool)Application.Current.Properties["Enabled|TrueOrFalse"]));
+            await Phone.Tap("ImgBack");
+            Assert.True(await Phone.WaitFor(() => Phone.Page is MainPage));
+            await Task.Delay(2100);
+            await Phone.Tap("BtnPlayers");
+            Assert.True(await Phone.WaitFor(() => Phone.Page is PlayersPage));
+            await Task.Delay(3100);
+            await Phone.Tap("ImgStart");
+            Assert.True(await Phone.WaitFor(() => Phone.Page is GameScreen && Globals.PreviousMap != null));
+            await BoardHelper.RollOnto(Map.ETileType.Random);
+            Assert.True(await Phone.WaitFor(() => !(Phone.Page is GameScreen), 30));
+            Assert.IsType<MiniGames.Flags>(Phone.Page);
+        }
     }
 }
