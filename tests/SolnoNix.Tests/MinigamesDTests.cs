@@ -139,5 +139,28 @@ namespace SolnoNix.Tests
             await Closed(typeof(SlingShot));
             Assert.Equal((1, 0, 0), (p.Wins, p.Losses, p.TotalDrinks));
         }
+
+        [Fact]
+        public async Task RunnerEasyReadyThenJumpsToItsEnd()
+        {
+            var p = await Open(() => new Runner());
+            Assert.True(await Phone.WaitFor(() => Phone.Page is Runner));
+            await Phone.Tap("ImgStart");
+            Assert.True(await Phone.WaitFor(() => Phone.Find<View>("PnlReadyButton").IsVisible, 10));
+            await Phone.Tap("ImgReady");
+            var board = await Phone.Run(() => Phone.Find<Grid>("PnlGameBoard"));
+            var win = Phone.Find<Image>("ImgWinLose");
+            // Jump when a low enemy comes near.
+            while (!await Phone.Run(() => win.IsVisible))
+                if (await Phone.Run(() => board.Children.OfType<Image>().Any(v => v.Opacity == 1 && Look(v.Source)?.Contains("enemy_") == true
+                    && v.Margin.Left * 50 / board.WidthRequest is var x && x > 12 && x < 21 && (v.Margin.Top + v.HeightRequest) * 25 / board.HeightRequest > 18.5)))
+                    await Phone.Hold(Phone.Find<View>("ImgBoard"), 700);
+                else
+                    await Task.Delay(20);
+            var won = await Phone.Run(() => Look(win.Source).Contains("text_win"));
+            await Closed(typeof(Runner));
+            Assert.Equal(won ? (1, 0) : (0, 1), (p.Wins, p.Losses));
+            Assert.Equal(won, p.TotalDrinks == 0);
+        }
     }
 }
