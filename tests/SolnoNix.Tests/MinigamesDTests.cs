@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Android;
 using SolnoNix.Classes;
 using SolnoNix.Controls;
-using SolnoNix.Droid;
 using SolnoNix.MiniGames;
 using Xamarin.Forms;
 using Xunit;
@@ -13,43 +12,27 @@ namespace SolnoNix.Tests
 {
     public class MinigamesDTests
     {
-        // TEMP until BoardHelper lands: board through the taps, then the page as the tile shows it.
-        static async Task<Player> Open(Func<Page> game)
+        // The game opened by its board tile for one player, a locked one behind the purchase check; returns that player.
+        static async Task<Player> Open<T>(Map.ETileType type, bool locked = false)
         {
-            Phone.Start<MainApplication, MainActivity>();
-            await Phone.Tap("BtnPlayers");
-            Assert.True(await Phone.WaitFor(() => Phone.Page is Pages.PlayersPage));
-            await Task.Delay(3100);
-            await Phone.Tap("ImgStart");
-            var ok = await Phone.WaitFor(() => Phone.Page is GameScreen);
-            System.IO.File.WriteAllLines("/tmp/g4.log", Phone.Output);
-            Assert.True(ok);
-            var player = await Phone.Run(() => MinigameHandler.CurrentPlayer);
-            await Phone.Run(() => PageHandler.ShowPage(game()));
-            return player;
+            Assert.IsType<T>(await BoardHelper.OpenFromTile(type, 1));
+            Assert.Equal(locked, await Phone.Run(() => !MinigameHandler.GameStatuses.First(g => g.TileType == type).Purchased));
+            return await Phone.Run(() => MinigameHandler.CurrentPlayer);
         }
 
-        static async Task Closed(Type game)
-        {
-            var ok = await Phone.WaitFor(() => !(Phone.Page.GetType() == game), 15);
-            System.IO.File.WriteAllLines("/tmp/g4.log", Phone.Output);
-            Assert.True(ok);
-        }
+        static Task<bool> Closed() => Phone.WaitFor(() => Phone.Page is GameScreen, 15);
 
         [Fact]
         public async Task TrueOrFalseAnswerThenFinish()
         {
-            var p = await Open(() => new TrueOrFalse());
-            Assert.True(await Phone.WaitFor(() => Phone.Page is TrueOrFalse && Phone.Find<Label>("LblStart").Text != ""));
+            var p = await Open<TrueOrFalse>(Map.ETileType.TrueOrFalse);
             await Phone.Tap("ImgTrue");
             Assert.True(await Phone.WaitFor(() => Phone.Find<Label>("LblIsCorrect").Text != null));
             var right = await Phone.Run(() => Phone.Find<Label>("LblIsCorrect").Text == "CORRECT!");
             await Phone.Tap("ImgFinish");
-            await Closed(typeof(TrueOrFalse));
-            Assert.Equal(right ? 1 : 0, p.Wins);
-            Assert.Equal(right ? 0 : 1, p.Losses);
+            Assert.True(await Closed());
+            Assert.Equal(right ? (1, 0) : (0, 1), (p.Wins, p.Losses));
             Assert.Equal(right, p.TotalDrinks == 0);
-            System.IO.File.WriteAllLines("/tmp/g4.log", Phone.Output);
         }
 
         // The picture an image shows (the art is missing): the resource name its source loads.
@@ -68,8 +51,7 @@ namespace SolnoNix.Tests
         [Fact]
         public async Task RememberSixPicturesWin()
         {
-            var p = await Open(() => new Remember());
-            Assert.True(await Phone.WaitFor(() => Phone.Page is Remember));
+            var p = await Open<Remember>(Map.ETileType.Remember);
             await Phone.Tap("ImgStartX3");
             Assert.True(await Phone.WaitFor(() => Phone.Find<View>("PnlGame").IsVisible));
             var seen = (await Phone.Run(() => Enumerable.Range(1, 12).Select(i => Phone.Find<Image>("ImgBook" + i).Source).ToList()))
@@ -82,16 +64,15 @@ namespace SolnoNix.Tests
                 await Phone.Tap(t);
                 await Task.Delay(350);
             }
-            await Closed(typeof(Remember));
+            Assert.True(await Closed());
             Assert.Equal((1, 0, 0), (p.Wins, p.Losses, p.TotalDrinks));
         }
 
         [Fact]
         public async Task TimingThreeStopsNearTheTargetsWin()
         {
-            var p = await Open(() => new Timing());
-            Assert.True(await Phone.WaitFor(() => Phone.Page is Timing));
-            await Task.Delay(3100);
+            var p = await Open<Timing>(Map.ETileType.Timing, true);
+            await Task.Delay(3100); // its start buttons answer 3 s after the page is built
             await Phone.Tap("ImgStart");
             for (int i = 0; i < 3; i++)
             {
@@ -104,7 +85,7 @@ namespace SolnoNix.Tests
             }
             Assert.True(await Phone.WaitFor(() => Phone.Find<View>("ImgFinish").IsVisible));
             await Phone.Tap("ImgFinish");
-            await Closed(typeof(Timing));
+            Assert.True(await Closed());
             Assert.Equal((1, 0, 0), (p.Wins, p.Losses, p.TotalDrinks));
         }
 
@@ -122,8 +103,7 @@ namespace SolnoNix.Tests
         [Fact]
         public async Task SlingShotAimedShotsWin()
         {
-            var p = await Open(() => new SlingShot());
-            Assert.True(await Phone.WaitFor(() => Phone.Page is SlingShot));
+            var p = await Open<SlingShot>(Map.ETileType.SlingShot, true);
             await Phone.Tap("ImgStart");
             await Task.Delay(4500);
             var board = await Phone.Run(() => Phone.Find<Grid>("PnlGameBoard"));
@@ -136,15 +116,14 @@ namespace SolnoNix.Tests
                 await Phone.Tap("ImgBoard");
                 await Task.Delay(2600);
             }
-            await Closed(typeof(SlingShot));
+            Assert.True(await Closed());
             Assert.Equal((1, 0, 0), (p.Wins, p.Losses, p.TotalDrinks));
         }
 
         [Fact]
         public async Task RunnerEasyReadyThenJumpsToItsEnd()
         {
-            var p = await Open(() => new Runner());
-            Assert.True(await Phone.WaitFor(() => Phone.Page is Runner));
+            var p = await Open<Runner>(Map.ETileType.Runner, true);
             await Phone.Tap("ImgStart");
             Assert.True(await Phone.WaitFor(() => Phone.Find<View>("PnlReadyButton").IsVisible, 10));
             await Phone.Tap("ImgReady");
@@ -158,7 +137,7 @@ namespace SolnoNix.Tests
                 else
                     await Task.Delay(20);
             var won = await Phone.Run(() => Look(win.Source).Contains("text_win"));
-            await Closed(typeof(Runner));
+            Assert.True(await Closed());
             Assert.Equal(won ? (1, 0) : (0, 1), (p.Wins, p.Losses));
             Assert.Equal(won, p.TotalDrinks == 0);
         }
