@@ -48,8 +48,8 @@ namespace SolnoNix.Tests
             return null;
         }
 
-        [Fact]
-        public async Task RememberSixPicturesWin()
+        // Remember on hard: picks the pictures seen (right) or not seen, until the round ends.
+        static async Task<Player> PlayRemember(bool right)
         {
             var p = await Open<Remember>(Map.ETileType.Remember);
             await Phone.Tap("ImgStartX3");
@@ -59,13 +59,28 @@ namespace SolnoNix.Tests
             Assert.Equal(6, seen.Count);
             Assert.True(await Phone.WaitFor(() => Phone.Find<View>("PnlGameLast").IsVisible, 10));
             var tiles = await Phone.Run(() => Enumerable.Range(1, 12).Select(i => Phone.Find<ImageEx>("ImgBook" + i + "Last")).ToList());
-            foreach (var t in tiles.Where(t => seen.Contains(Look(t.Source))))
+            foreach (var t in tiles.Where(t => seen.Contains(Look(t.Source)) == right).Take(right ? 6 : 3))
             {
                 await Phone.Tap(t);
                 await Task.Delay(350);
             }
             Assert.True(await Closed());
+            return p;
+        }
+
+        [Fact]
+        public async Task RememberSixPicturesWin()
+        {
+            var p = await PlayRemember(true);
             Assert.Equal((1, 0, 0), (p.Wins, p.Losses, p.TotalDrinks));
+        }
+
+        [Fact]
+        public async Task RememberThreeWrongLoseAndDrink()
+        {
+            var p = await PlayRemember(false);
+            Assert.Equal((0, 1), (p.Wins, p.Losses));
+            Assert.InRange(p.TotalDrinks, 2, 5);
         }
 
         [Fact]
