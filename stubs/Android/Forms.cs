@@ -122,10 +122,21 @@ namespace Xamarin.Forms.Platform.Android
         {
             Shown = page;
             page.IsPlatformEnabled = true;
+            // A renderer puts each element of the page on the platform, so Forms lays out what changes.
+            foreach (var e in page.Descendants())
+                Enable(page, new ElementEventArgs(e));
+            page.DescendantAdded -= Enable;
+            page.DescendantAdded += Enable;
             page.Layout(Forms.Screen);
             page.SendAppearing();
             // Printed once what the page queued on appearing has run.
             global::Android.Phone.Post(() => Console.WriteLine("page: " + page.GetType().Name + string.Concat(Labels(page).Select(t => " | " + t))));
+        }
+
+        static void Enable(object sender, ElementEventArgs e)
+        {
+            if (e.Element is VisualElement v)
+                v.IsPlatformEnabled = true;
         }
 
         static IEnumerable<string> Labels(Element element)
