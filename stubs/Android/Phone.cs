@@ -44,6 +44,8 @@ namespace Android
     public static class Phone
     {
         static MainLoop s_Loop;
+        /// <summary>The loop of the app whose work this is: it flows from the main thread into the app's tasks and timers.</summary>
+        static readonly AsyncLocal<MainLoop> s_Own = new AsyncLocal<MainLoop>();
         static Recorder s_Recorder;
         static Activity s_Activity;
         static readonly List<string> s_Output = new List<string>();
@@ -81,7 +83,7 @@ namespace Android
             Environment.SetEnvironmentVariable("HOME", Home);
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             var started = new TaskCompletionSource<bool>();
-            s_Loop = new MainLoop(() =>
+            new MainLoop(() =>
             {
                 var application = (Application)Activator.CreateInstance(typeof(TApplication), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
                 application.OnCreate();
@@ -111,10 +113,10 @@ namespace Android
             s_Loop?.Thread.Join();
         }
 
-        /// <summary>Queues the action on the main loop, after delay milliseconds.</summary>
+        /// <summary>Queues the action on the main loop of the app it comes from, after delay milliseconds: a quit app's work is dropped, as its process is gone.</summary>
         internal static void Post(Action action, int delay = 0)
         {
-            s_Loop?.Post(action, delay);
+            (s_Own.Value ?? s_Loop)?.Post(action, delay);
         }
 
         public static Task Run(Action action)
@@ -250,6 +252,7 @@ namespace Android
             public MainLoop(Action first)
             {
                 Post(first, 0);
+                s_Loop = this;
                 Thread = new Thread(Loop) { Name = "main", IsBackground = true };
                 Thread.Start();
             }
@@ -261,6 +264,8 @@ namespace Android
             {
                 lock (m_Queue)
                 {
+                    if (m_Stopped)
+                        return;
                     m_Queue.Enqueue(action, (m_Clock.ElapsedMilliseconds + delay, m_Count++));
                     Monitor.Pulse(m_Queue);
                 }
@@ -283,6 +288,7 @@ namespace Android
             void Loop()
             {
                 SetSynchronizationContext(this);
+                s_Own.Value = this;
                 while (true)
                 {
                     Action next;
