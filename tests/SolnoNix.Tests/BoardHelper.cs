@@ -9,11 +9,15 @@
 // does. Start passes the turn and AssignDrinks has no tile action, so neither opens a page.
 // Globals.DiceSides stays 1 afterwards (the app's statics outlive a start). Before the start it
 // unhooks the GameScreens of earlier tests from MinigameHandler's static events (as leaving a game
-// through ExitPage does), or each of them would take the result and pass the turn once more, and
-// clears what an earlier test may have left pending (drinks for WaitingPage, an open ExitPage).
+// through ExitPage does), or each of them would take the result and pass the turn once more, lets go
+// the AssignDrinks pages an earlier test left open (each would hand out its own drinks on the next
+// tap, on the static AssignDrinksItem.AssignEvent), and clears what an earlier test may have left
+// pending (drinks for WaitingPage, an open ExitPage). The earlier app is quit first, so none of it
+// runs meanwhile.
 using System.Threading.Tasks;
 using Android;
 using SolnoNix.Classes;
+using SolnoNix.Controls;
 using SolnoNix.Droid;
 using SolnoNix.Pages;
 using Xamarin.Forms;
@@ -26,7 +30,9 @@ namespace SolnoNix.Tests
         /// <summary>Starts the app and a board game with the given players; returns the GameScreen.</summary>
         public static async Task<GameScreen> StartGame(int players = 2)
         {
+            Phone.Quit();
             MinigameHandler.FinishUnhooking();
+            AssignDrinksItem.AssignEvent = null;
             MinigameHandler.PreviousAssignedDrinks = 0;
             Globals.IsExiting = false;
             Phone.Start<MainApplication, MainActivity>();
