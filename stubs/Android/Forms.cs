@@ -1,8 +1,9 @@
 // Stand-in for Xamarin.Forms' Android platform: Forms.Init, FormsAppCompatActivity and the image
 // renderer base that 002's ImageExRenderer derives from. Forms.Init gives Forms its platform
 // services (RuntimePlatform "Android", idiom Phone, one phone-sized screen, the main loop of Phone
-// for timers, BeginInvokeOnMainThread and the animation ticker) and registers the renderers and
-// dependencies of the loaded assemblies. LoadApplication shows the app's MainPage; each page shown
+// for timers, BeginInvokeOnMainThread and the animation ticker), starts Forms' pending-layout queue
+// afresh as a new process would, and registers the renderers and dependencies of the loaded
+// assemblies. LoadApplication shows the app's MainPage; each page shown
 // is laid out to the screen, sent Appearing (the page it covers Disappearing) and printed with its
 // visible labels. Application.Properties live in a file in the app's data folder; alerts are
 // printed and answered from Phone.Answers (cancel when it is empty); opened URIs are printed.
@@ -41,6 +42,10 @@ namespace Xamarin.Forms
 
         public static void Init(Context activity, Bundle bundle)
         {
+            // Forms' own state starts afresh, as in a new process: a relayout that a quit app had
+            // queued would hold Layout's flag, and no later layout change would be resolved.
+            typeof(Layout).GetField("s_relayoutInProgress", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(Layout).GetField("s_resolutionList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<KeyValuePair<Layout, int>>());
             Device.PlatformServices = new Platform.Android.PlatformServices();
             Device.Info = new Platform.Android.PhoneInfo();
             Device.SetIdiom(TargetIdiom.Phone);
