@@ -7,6 +7,8 @@
 //       its (IntPtr, JniHandleOwnership) constructor and OnCreate is called, then the activity is
 //       created and taken through OnCreate(null), OnStart and OnResume. Returns once it is resumed.
 //   Phone.Quit()                 ends the app: the main loop stops and the activity is forgotten.
+//       What the app still had going (queued or delayed posts, timers, tasks posting back) is
+//       dropped, as with its process: each post goes to the loop of the app it comes from.
 //   Phone.WaitForExit()          blocks until the main loop has stopped (quit or crash).
 //   Phone.Run(...)               runs code (an action, a function, an async function) on the main
 //       thread; the returned task ends with it.
