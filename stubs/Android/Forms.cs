@@ -135,7 +135,13 @@ namespace Xamarin.Forms.Platform.Android
             page.Layout(Forms.Screen);
             page.SendAppearing();
             // Printed once what the page queued on appearing has run.
-            global::Android.Phone.Post(() => Console.WriteLine("page: " + page.GetType().Name + string.Concat(Labels(page).Select(t => " | " + t))));
+            global::Android.Phone.Post(() => Console.WriteLine(Describe(page)));
+        }
+
+        /// <summary>The page's line: its type and visible labels.</summary>
+        internal static string Describe(Page page)
+        {
+            return "page: " + page.GetType().Name + string.Concat(Labels(page).Select(t => " | " + t));
         }
 
         static void Enable(object sender, ElementEventArgs e)

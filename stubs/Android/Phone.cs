@@ -14,6 +14,9 @@
 //       thread; the returned task ends with it.
 //   Phone.WaitFor(cond, s)       true once cond (run on the main thread) holds, false after s seconds.
 //   Phone.Page                   the page on screen; Phone.Find<T>(name) an element of it by x:Name.
+//   Phone.Element(name) / Look()  an element of what the page shows by its name as the launcher
+//       takes it (NAME:N for a name that stands more than once); all of it printed with bounds.
+//   Phone.Type(view, text)       the keyboard: the text goes into the entry.
 //   Phone.Tap / Press / Release / Hold   touch a view (or a named element of the page on screen):
 //       a view whose type has a renderer exported by the app gets the touch through that renderer
 //       (DispatchTouchEvent with Down, then Up), any other view's TapGestureRecognizers fire on Up.
@@ -166,6 +169,151 @@ namespace Android
         public static T Find<T>(string name) where T : class
         {
             return Page?.FindByName(name) as T ?? throw new ArgumentException("no " + name + " on " + Page?.GetType().Name);
+        }
+
+        /// <summary>
+        /// What the page on screen shows, in layout order: each visible element that shows a text or an
+        /// image, or can be touched, with its name: the field that holds it in the nearest view of the
+        /// app's own around it (the page's x:Names are its fields too), else its type; a name that stands
+        /// more than once is NAME:N, the N-th of them. Run on the main thread.
+        /// </summary>
+        static List<(string Name, VisualElement View)> Screen()
+        {
+            var shown = new List<(string Name, VisualElement View)>();
+            if (Page != null)
+                Collect(Page, shown);
+            foreach (var same in shown.ToArray().GroupBy(e => e.Name).Where(g => g.Count() > 1))
+            {
+                var n = 0;
+                for (var i = 0; i < shown.Count; i++)
+                    if (shown[i].Name == same.Key)
+                        shown[i] = (same.Key + ":" + ++n, shown[i].View);
+            }
+            return shown;
+        }
+
+        static void Collect(Element element, List<(string, VisualElement)> shown)
+        {
+            if (element is VisualElement v && element != Page)
+            {
+                if (!v.IsVisible)
+                    return;
+                if ((Text(v) != null || Picture(v) != null) && Seen(v) || Touches(v) && Touchable(v))
+                    shown.Add((NameOf(v), v));
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Collect(child, shown);
+        }
+
+        /// <summary>An element by its name as Screen gives it (a bare NAME is the first NAME:N), else the page's own x:Name.</summary>
+        public static Task<VisualElement> Element(string name)
+        {
+            return Run(() =>
+            {
+                var shown = Screen();
+                var found = shown.FirstOrDefault(e => e.Name == name).View ?? shown.FirstOrDefault(e => e.Name == name + ":1").View;
+                return found ?? Find<VisualElement>(name);
+            });
+        }
+
+        /// <summary>Prints the page on screen as it is now: its page line, then each element of Screen with its text or image and its bounds.</summary>
+        public static Task Look()
+        {
+            return Run(() =>
+            {
+                if (Page == null)
+                    return;
+                Console.WriteLine(FormsAppCompatActivity.Describe(Page));
+                foreach (var (name, view) in Screen())
+                {
+                    var at = Bounds(view);
+                    var text = Text(view);
+                    Console.WriteLine("  " + name + " | " + (text != null ? "\"" + text + "\"" : Picture(view) ?? "") + " | " + $"{at.X:0}, {at.Y:0}, {at.Width:0} x {at.Height:0}");
+                }
+            });
+        }
+
+        /// <summary>Types text into an entry as the keyboard does: the renderer sets its text.</summary>
+        public static Task Type(VisualElement view, string text)
+        {
+            return Run(() =>
+            {
+                if (!(view is InputView input) || input.IsReadOnly || !Touchable(view))
+                {
+                    Console.WriteLine("type: " + NameOf(view) + " can't be typed into");
+                    return;
+                }
+                input.SetValueFromRenderer(input is Entry ? Entry.TextProperty : Editor.TextProperty, text);
+            });
+        }
+
+        static string NameOf(VisualElement view)
+        {
+            for (var e = view.Parent; e != null; e = e.Parent)
+                for (var type = e.GetType(); type.Assembly != typeof(Element).Assembly; type = type.BaseType)
+                {
+                    var field = type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(f => f.GetValue(e) == view);
+                    if (field != null)
+                        return field.Name.StartsWith("<") ? field.Name.Substring(1, field.Name.IndexOf('>') - 1) : field.Name;
+                }
+            return view.GetType().Name;
+        }
+
+        static string Text(VisualElement view)
+        {
+            switch (view)
+            {
+                case Label label: return string.IsNullOrEmpty(label.Text) ? null : label.Text;
+                case InputView input: return input.GetType().GetProperty("Text")?.GetValue(input) as string ?? "";
+                default: return null;
+            }
+        }
+
+        /// <summary>The file name of the image a view shows: a file's, or the resource's a stream is read from.</summary>
+        static string Picture(VisualElement view)
+        {
+            switch ((view as Image)?.Source)
+            {
+                case FileImageSource file: return file.File;
+                case UriImageSource uri: return uri.Uri?.ToString();
+                case StreamImageSource stream: return Resource(stream.Stream, 3) is string r ? string.Join(".", r.Split('.').TakeLast(2)) : "stream";
+                default: return null;
+            }
+        }
+
+        static string Resource(Delegate d, int depth)
+        {
+            if (d?.Target == null || depth == 0)
+                return null;
+            var values = d.Target.GetType().GetFields().Select(f => f.GetValue(d.Target)).ToArray();
+            return values.OfType<string>().FirstOrDefault() ?? values.OfType<Delegate>().Select(i => Resource(i, depth - 1)).FirstOrDefault(r => r != null);
+        }
+
+        static bool Seen(VisualElement view)
+        {
+            for (Element e = view; e is VisualElement v && e != Page; e = e.Parent)
+                if (v.Opacity <= 0)
+                    return false;
+            return true;
+        }
+
+        static bool Touches(VisualElement view)
+        {
+            return view is InputView || Registrar.Registered.GetHandlerTypeForObject(view) != null
+                || view is Xamarin.Forms.View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        }
+
+        /// <summary>Where the view is on the screen: its bounds moved by its own and its parents' places, translations and scrolling.</summary>
+        static Rectangle Bounds(VisualElement view)
+        {
+            double x = 0, y = 0;
+            for (Element e = view; e is VisualElement v && e != Page; e = e.Parent)
+            {
+                x += v.X + v.TranslationX - (v is ScrollView s && v != view ? s.ScrollX : 0);
+                y += v.Y + v.TranslationY - (v is ScrollView t && v != view ? t.ScrollY : 0);
+            }
+            return new Rectangle(x, y, view.Width, view.Height);
         }
 
         public static Task Tap(string name) => Tap(Find<VisualElement>(name));
