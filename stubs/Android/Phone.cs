@@ -243,7 +243,7 @@ namespace Android
                     Console.WriteLine("type: " + NameOf(view) + " can't be typed into");
                     return;
                 }
-                input.SetValueFromRenderer(input is Entry ? Entry.TextProperty : Editor.TextProperty, text);
+                input.SetValueFromRenderer(InputView.TextProperty, text);
             });
         }
 
@@ -265,7 +265,7 @@ namespace Android
             switch (view)
             {
                 case Label label: return string.IsNullOrEmpty(label.Text) ? null : label.Text;
-                case InputView input: return input.GetType().GetProperty("Text")?.GetValue(input) as string ?? "";
+                case InputView input: return input.Text ?? "";
                 default: return null;
             }
         }
@@ -310,8 +310,9 @@ namespace Android
             double x = 0, y = 0;
             for (Element e = view; e is VisualElement v && e != Page; e = e.Parent)
             {
-                x += v.X + v.TranslationX - (v is ScrollView s && v != view ? s.ScrollX : 0);
-                y += v.Y + v.TranslationY - (v is ScrollView t && v != view ? t.ScrollY : 0);
+                var scroll = v != view ? v as ScrollView : null;
+                x += v.X + v.TranslationX - (scroll?.ScrollX ?? 0);
+                y += v.Y + v.TranslationY - (scroll?.ScrollY ?? 0);
             }
             return new Rectangle(x, y, view.Width, view.Height);
         }
