@@ -91,8 +91,9 @@ namespace SolnoNix.Droid
                     }
                 };
                 // The player frees its native resources after an error or after it finishes, but
-                // the flag is left false, so the next call or StopBkg still calls Stop and Release
-                // on it, and those calls throw and are caught.
+                // the flag is left false, so the next call still calls Stop and Release on it, and
+                // those calls throw and are caught. The background players set their flag there,
+                // as StopBkg stops both in one try.
                 m_PlayerSFX_MP3.Error += (s, e) =>
                 {
                     try
@@ -153,6 +154,7 @@ namespace SolnoNix.Droid
                 // The offset and length pick this one asset out of the package file that the
                 // descriptor points into.
                 m_PlayerSFX_MP3.SetDataSource(afd.FileDescriptor, afd.StartOffset, afd.Length);
+                afd.Close();
                 m_PlayerSFX_MP3.PrepareAsync();
             }
             catch (System.Exception)
@@ -200,6 +202,7 @@ namespace SolnoNix.Droid
                     try
                     {
                         m_PlayerBkg_MP3.Release();
+                        m_IsDisposedBkg_MP3 = true;
                     }
                     catch
                     {
@@ -220,6 +223,7 @@ namespace SolnoNix.Droid
                     try
                     {
                         m_PlayerBkg_MP3.Release();
+                        m_IsDisposedBkg_MP3 = true;
                     }
                     catch
                     {
@@ -248,6 +252,7 @@ namespace SolnoNix.Droid
                     }
                 };
                 m_PlayerBkg_MP3.SetDataSource(afd.FileDescriptor, afd.StartOffset, afd.Length);
+                afd.Close();
                 m_PlayerBkg_MP3.PrepareAsync();
             }
             catch (System.Exception)
@@ -341,6 +346,7 @@ namespace SolnoNix.Droid
                     }
                 };
                 m_PlayerSFX.SetDataSource(afd.FileDescriptor, afd.StartOffset, afd.Length);
+                afd.Close();
                 m_PlayerSFX.PrepareAsync();
             }
             catch (System.Exception)
@@ -387,6 +393,7 @@ namespace SolnoNix.Droid
                     try
                     {
                         m_PlayerBkg.Release();
+                        m_IsDisposedBkg = true;
                     }
                     catch
                     {
@@ -407,6 +414,7 @@ namespace SolnoNix.Droid
                     try
                     {
                         m_PlayerBkg.Release();
+                        m_IsDisposedBkg = true;
                     }
                     catch
                     {
@@ -435,6 +443,7 @@ namespace SolnoNix.Droid
                     }
                 };
                 m_PlayerBkg.SetDataSource(afd.FileDescriptor, afd.StartOffset, afd.Length);
+                afd.Close();
                 m_PlayerBkg.PrepareAsync();
             }
             catch (System.Exception)

@@ -214,6 +214,11 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; }
         public long StartOffset => 0;
         public long Length { get; }
+
+        // The descriptor holds the asset's path and no open handle, so there is nothing to give back.
+        public void Close()
+        {
+        }
     }
 }
 
