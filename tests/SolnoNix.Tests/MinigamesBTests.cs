@@ -128,5 +128,20 @@ namespace SolnoNix.Tests
             Assert.True(await Phone.WaitFor(() => Phone.Page is Knowledge, 30));
             Assert.NotEqual(question, Phone.Find<Label>("LblQuestion").Text);
         }
+
+        [Fact]
+        public async Task KnowledgePassingTheSecondInARaceLeavesYouSecond()
+        {
+            var (page, p) = await Open<Knowledge>(Map.ETileType.Knowledge, 1);
+            var draw = typeof(Knowledge).GetMethod("SetQuestionAndOptions", BindingFlags.NonPublic | BindingFlags.Instance);
+            await Phone.Run(() =>
+            {
+                do { Knowledge.CachedUsedQuestions.Clear(); draw.Invoke(page, null); }
+                while (!Phone.Find<Label>("LblQuestion").Text.StartsWith("You are at 3rd place"));
+            });
+            int second = await Phone.Run(() => Enumerable.Range(1, 4).First(n => Phone.Find<Label>("LblOption" + n).Text == "2nd"));
+            await Phone.Tap("ImgChoise" + second);
+            Assert.True(await Phone.WaitFor(() => Phone.Find<Label>("LblIsCorrect").Text == "That was correct!"));
+        }
     }
 }

@@ -35,6 +35,23 @@ namespace SolnoNix.Tests
             Assert.Equal(right, p.TotalDrinks == 0);
         }
 
+        [Fact]
+        public async Task TrueOrFalseCougarsAreNoHerbivores()
+        {
+            await Open<TrueOrFalse>(Map.ETileType.TrueOrFalse);
+            var page = Phone.Page;
+            var draw = typeof(TrueOrFalse).GetMethod("GetEnglishQuestions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var question = typeof(TrueOrFalse).GetField("m_CurrentQuestion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var text = question.FieldType.GetField("Text");
+            await Phone.Run(() =>
+            {
+                do { TrueOrFalse.CachedUsedQuestions.Clear(); draw.Invoke(page, null); }
+                while (!((string)text.GetValue(question.GetValue(page))).StartsWith("Cougar"));
+            });
+            await Phone.Tap("ImgFalse");
+            Assert.True(await Phone.WaitFor(() => Phone.Find<Label>("LblIsCorrect").Text == "CORRECT!"));
+        }
+
         // The picture an image shows (the art is missing): the resource name its source loads.
         static string Look(ImageSource src)
         {

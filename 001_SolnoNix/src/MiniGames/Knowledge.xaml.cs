@@ -285,7 +285,7 @@ namespace SolnoNix.MiniGames
                             Answear2 = "2nd",
                             Answear3 = "3rd",
                             Answear4 = "None of the above",
-                            CorrectAnswear = "1st"
+                            CorrectAnswear = "2nd"
                         };
                         break;
                     }

@@ -748,8 +748,8 @@ namespace SolnoNix.MiniGames
 				m_CurrentQuestion = new Question
 				{
 					Text = "Cougar’s are herbivores.",
-					CorrectAnswear = "They only eat plants.",
-					Answear = true
+					CorrectAnswear = "They are carnivores and only eat meat.",
+					Answear = false
 				};
 				break;
 				case 64:
