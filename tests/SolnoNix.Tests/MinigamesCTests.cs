@@ -34,6 +34,23 @@ namespace SolnoNix.Tests
         }
 
         [Fact]
+        public async Task MathFinishTappedRightAfterTheAnswerEndsTheGameOnce()
+        {
+            Assert.IsType<Mathematics>(await BoardHelper.OpenFromTile(Map.ETileType.Math));
+            await Phone.Tap("ImgStart");
+            Assert.True(await Phone.WaitFor(() => Phone.Find<View>("PnlGame").IsVisible));
+            await Task.Delay(500);
+            string answer = await Phone.Run(() => new DataTable().Compute(Phone.Find<Label>("LblStart").Text, null).ToString());
+            int i = await Phone.Run(() => Enumerable.Range(1, 4).First(n => Phone.Find<Label>("Lbl" + n).Text == answer));
+            await Phone.Tap("ImgBook" + i);
+            await Phone.Tap("ImgFinish");
+            Assert.True(await Phone.WaitFor(() => Phone.Page is AssignDrinks && Closed<Mathematics>()));
+            await Task.Delay(6000); // past the delay after the answer
+            Assert.IsType<AssignDrinks>(Phone.Page);
+            Assert.Equal((1, 0), (First.Wins, First.Losses));
+        }
+
+        [Fact]
         public async Task MolesTappedUntilTheTimeIsUpWin()
         {
             Assert.IsType<Moles>(await BoardHelper.OpenFromTile(Map.ETileType.Moles));
@@ -94,6 +111,8 @@ namespace SolnoNix.Tests
             Assert.Equal("Player 2", ((SelectPlayerItem)item).LblPlayer.Text);
             await Phone.Tap(((Grid)((Grid)item.Children[0]).Children.Last()).Children[0]);
             Assert.True(await Phone.WaitFor(() => Phone.Find<View>("PnlGameBoard").IsVisible));
+            var board = Phone.Find<Grid>("PnlGameBoard");
+            Assert.True(await Phone.Run(() => board.Children.All(v => v.Parent == board))); // no view of it has a second parent
             Assert.True(await Phone.WaitFor(() => !(Phone.Page is Pong), 120));
             await Reported<Pong>();
         }

@@ -27,6 +27,7 @@ namespace SolnoNix.MiniGames
 		private string m_PreviousText;
 
 		private DateTime m_LastFinish;
+		private bool m_Finished;
 
 		protected override bool OnBackButtonPressed ()
 		{
@@ -628,6 +629,12 @@ namespace SolnoNix.MiniGames
 
 		private void GameFinished ()
 		{
+			// Finish, the countdown and the delay after an answer each end the round; only the
+			// first of them closes the page and raises the result.
+			if (m_Finished)
+				return;
+			m_Finished = true;
+
 			PageHandler.HidePage ( "Math.GameFinished()" );
 
 			if (m_Won) 

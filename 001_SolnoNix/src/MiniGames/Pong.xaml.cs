@@ -386,8 +386,6 @@ namespace SolnoNix.MiniGames
         m_Map.ControllerVsRight.Pressed += RightVs_Pressed;
         m_Map.ControllerVsRight.Released += RightVs_Released;
 
-        PnlGameBoard.Children.Add(m_Map.ControllerVsRight);
-
         m_Map.ControllerLeft = new ImageEx()
         {
           Source = ImageHandler.GetImage(ImageHandler.Images.btn_controller_yellow_up, ImageHandler.ImageType.Controller),
@@ -843,7 +841,7 @@ namespace SolnoNix.MiniGames
           if (ball.TileImage.Margin.Top > enemy.TileEnemy1.Margin.Top)
           {
             enemy.TileEnemy1.Margin = new Thickness(enemy.TileEnemy1.Margin.Left, enemy.TileEnemy1.Margin.Top + ((MinSpeed + extraSpeed) * m_Map.TileSizeY), enemy.TileEnemy1.Margin.Right, enemy.TileEnemy1.Margin.Bottom);
-            enemy.TileEnemy2.Margin = new Thickness(enemy.TileEnemy1.Margin.Left, enemy.TileEnemy1.Margin.Top + ((MinSpeed + extraSpeed) * m_Map.TileSizeY), enemy.TileEnemy1.Margin.Right, enemy.TileEnemy1.Margin.Bottom);
+            enemy.TileEnemy2.Margin = enemy.TileEnemy1.Margin;
 
             // The sprite is flipped differently on Windows (RotationX and RotationY) than on other
             // platforms (RotationX only) to face the direction of travel.
@@ -863,7 +861,7 @@ namespace SolnoNix.MiniGames
           else
           {
             enemy.TileEnemy1.Margin = new Thickness(enemy.TileEnemy1.Margin.Left, enemy.TileEnemy1.Margin.Top - ((MinSpeed + extraSpeed) * m_Map.TileSizeY), enemy.TileEnemy1.Margin.Right, enemy.TileEnemy1.Margin.Bottom);
-            enemy.TileEnemy2.Margin = new Thickness(enemy.TileEnemy1.Margin.Left, enemy.TileEnemy1.Margin.Top - ((MinSpeed + extraSpeed) * m_Map.TileSizeY), enemy.TileEnemy1.Margin.Right, enemy.TileEnemy1.Margin.Bottom);
+            enemy.TileEnemy2.Margin = enemy.TileEnemy1.Margin;
             
             if (Globals.IsWindows())
             {
