@@ -93,6 +93,14 @@ namespace SolnoNix.Tests
             Assert.Equal(3, P(2).AvatarIndex);
             Assert.Equal(Map.TravelRoute[0].Y, P(1).Y);
             Assert.Equal("Player 1", Header);
+
+            // back on the players page, its rows are there and the minus button takes the last one
+            await Phone.Run(() => Phone.Page.Navigation.PopAsync());
+            await On<PlayersPage>();
+            var rows = Phone.Find<StackLayout>("PnlPlayers").Children;
+            Assert.Same(row, await Phone.Run(() => rows.Last()));
+            await Phone.Tap("ImgDecPlayer");
+            await Until(() => rows.Count == 1 && Phone.Find<Label>("LblPlayerCount").Text == "1");
         }
 
         [Fact]
@@ -116,6 +124,26 @@ namespace SolnoNix.Tests
             await OnlyTrueOrFalse();
             await BoardHelper.RollOnto(Map.ETileType.Random);
             await On<TrueOrFalse>(30);
+        }
+
+        [Fact(Timeout = 180000)]
+        public async Task RandomTileRepeatsAGameWhenAllWerePlayedAndPassesTheTurnWithNoneEnabled()
+        {
+            await BoardHelper.StartGame();
+            var open = new[] { Map.ETileType.TrueOrFalse, Map.ETileType.Flags, Map.ETileType.AssignDrinks };
+            await Phone.Run(() =>
+            {
+                MinigameHandler.GameStatuses.ForEach(s => s.Enabled &= open.Contains(s.TileType));
+                P(1).PreviousMinigames.AddRange(open.Take(2));
+            });
+            await BoardHelper.RollOnto(Map.ETileType.Random);
+            await Until(() => Phone.Page is TrueOrFalse || Phone.Page is Flags, 30);
+
+            await BoardHelper.StartGame();
+            await Phone.Run(() => MinigameHandler.GameStatuses.ForEach(s => s.Enabled = false));
+            await BoardHelper.RollOnto(Map.ETileType.Random);
+            await Until(() => Globals.WhosTurn == 2 && Header == "Player 2", 20);
+            Assert.IsType<GameScreen>(Phone.Page);
         }
 
         [Fact]

@@ -214,6 +214,11 @@ namespace SolnoNix.Classes
         {
             Map.ETileType type;
 
+            // The enabled games a roll can open. With none of them the turn passes, as on the
+            // Start tile, and a Finish tile has to be reached again.
+            var open = GameStatuses.Where(x => x.Enabled && x.TileType > Map.ETileType.Random && (int)x.TileType <= Map.MINI_GAMES).Select(x => x.TileType).ToList();
+            if (open.Count == 0) { m_IsLastTile = false; NextTurn(); return; }
+
             while (true)
             {
                 // The roll is cast straight to Map.ETileType and matched against case numbers 2 to
@@ -229,8 +234,9 @@ namespace SolnoNix.Classes
                 // leaves a value to record below.
                 type = (Map.ETileType)randomGame;
                 
-                // If we have more than 2 mini games then we dont allow previous games
-                if (GameStatuses.Where(x => x.Enabled).Count() > 2)
+                // If we have more than 2 mini games then we dont allow previous games, while an open
+                // game is left that is not one of them
+                if (GameStatuses.Where(x => x.Enabled).Count() > 2 && open.Any(x => !CurrentPlayer.PreviousMinigames.Contains(x)))
                     if (CurrentPlayer.PreviousMinigames.Contains(type))
                         continue;
 
@@ -249,9 +255,7 @@ namespace SolnoNix.Classes
                     case 9:     if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Pong());});     break; } continue;
                     case 10:    if (Globals.RandomNumber(1, 4) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Arrows());});   break; } continue;
                     case 11:    if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Obstacles());});break; } continue;
-                    // Moles uses "== 1" where the others use "!= 1", so it is shown only on the
-                    // single winning roll and retried otherwise.
-                    case 12:    if (Globals.RandomNumber(1, 5) == 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Moles());});    break; } continue;
+                    case 12:    if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Moles());});    break; } continue;
                     case 13:                                        Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Mathematics());});break;
                     case 14:    if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Remember());});break; } continue;
                     case 15:    if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Fortune());});break; } continue;

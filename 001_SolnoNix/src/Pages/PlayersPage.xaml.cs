@@ -69,6 +69,9 @@ namespace SolnoNix.Pages
         {
             if (m_OnPage == true)
             {
+                // Start_Released cleared the panel; the kept rows come back when the page shows again.
+                if (PnlPlayers.Children.Count == 0)
+                    this.m_TPlayers.ForEach(PnlPlayers.Children.Add);
                 return;
             }
             this.m_OnPage = true;
@@ -195,7 +198,7 @@ namespace SolnoNix.Pages
                 try
                 {
                     // Clearing the panel while m_TPlayers still holds the rows lets
-                    // OnSizeAllocated re-add them after a width change.
+                    // OnAppearing, or OnSizeAllocated after a width change, re-add them.
                     PnlPlayers.Children.Clear();
                     this.BindingContext = null;
                     GC.Collect();
