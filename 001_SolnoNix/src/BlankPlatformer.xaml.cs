@@ -298,12 +298,12 @@ using System; using System.Collections.Generic; using System.Linq; using System.
                 m_Map.BoardHeight = height;
                 m_Map.BoardWidth = width;
 
-                PnlGameBoard.WidthRequest = m_Map.TileSize * m_Map.Max_X;
-                PnlGameBoard.HeightRequest = m_Map.TileSize * m_Map.Max_Y;
-
                 // One tile per 1/50 of the width, using integer division. For example, 800 gives
                 // 16 px and 810 also gives 16.
                 m_Map.TileSize = width / m_Map.Max_X;
+
+                PnlGameBoard.WidthRequest = m_Map.TileSize * m_Map.Max_X;
+                PnlGameBoard.HeightRequest = m_Map.TileSize * m_Map.Max_Y;
 
                 m_Player.Player.WidthRequest = m_Map.TileSize * m_Map.PlayerWidth;
                 m_Player.Player.HeightRequest = m_Map.TileSize * m_Map.PlayerHeight;

@@ -501,8 +501,7 @@ namespace SolnoNix
                 // these four test players instead.
                 Globals.Players = new List<Player>();
 
-                // The same bounds feed both AvatarIndex and AVA, but each calls RandomNumber
-                // separately, so the index and the shown image are drawn independently.
+                // Each player's avatar is drawn once and feeds both AvatarIndex and AVA.
                 int Start = 2;
 
                 int Stop = 25;
@@ -511,13 +510,15 @@ namespace SolnoNix
 
                 Globals.Players.Clear();
 
+                int avatar = Globals.RandomNumber(Start, Stop);
+
                 Globals.Players.Add(new Player
 
                 {
 
                     Index = 1,
 
-                    AvatarIndex = Globals.RandomNumber(Start, Stop),
+                    AvatarIndex = avatar,
 
                     Losses = 0,
 
@@ -533,11 +534,13 @@ namespace SolnoNix
 
                     TotalDrinks = 0,
 
-                    AVA = ImageHandler.GetImage(Globals.RandomNumber(Start, Stop).ToString(), ImageHandler.ImageType.Avatars),
+                    AVA = ImageHandler.GetImage(avatar.ToString(), ImageHandler.ImageType.Avatars),
 
 
 
                 });
+
+                avatar = Globals.RandomNumber(Start, Stop);
 
                 Globals.Players.Add(new Player
 
@@ -545,7 +548,7 @@ namespace SolnoNix
 
                     Index = 2,
 
-                    AvatarIndex = Globals.RandomNumber(Start, Stop),
+                    AvatarIndex = avatar,
 
                     Losses = 0,
 
@@ -561,9 +564,11 @@ namespace SolnoNix
 
                     TotalDrinks = 0,
 
-                    AVA = ImageHandler.GetImage(Globals.RandomNumber(Start, Stop).ToString(), ImageHandler.ImageType.Avatars),
+                    AVA = ImageHandler.GetImage(avatar.ToString(), ImageHandler.ImageType.Avatars),
 
                 });
+
+                avatar = Globals.RandomNumber(Start, Stop);
 
                 Globals.Players.Add(new Player
 
@@ -571,7 +576,7 @@ namespace SolnoNix
 
                     Index = 3,
 
-                    AvatarIndex = Globals.RandomNumber(Start, Stop),
+                    AvatarIndex = avatar,
 
                     Losses = 0,
 
@@ -587,9 +592,11 @@ namespace SolnoNix
 
                     TotalDrinks = 0,
 
-                    AVA = ImageHandler.GetImage(Globals.RandomNumber(Start, Stop).ToString(), ImageHandler.ImageType.Avatars),
+                    AVA = ImageHandler.GetImage(avatar.ToString(), ImageHandler.ImageType.Avatars),
 
                 });
+
+                avatar = Globals.RandomNumber(Start, Stop);
 
                 Globals.Players.Add(new Player
 
@@ -597,7 +604,7 @@ namespace SolnoNix
 
                     Index = 4,
 
-                    AvatarIndex = Globals.RandomNumber(Start, Stop),
+                    AvatarIndex = avatar,
 
                     Losses = 0,
 
@@ -613,7 +620,7 @@ namespace SolnoNix
 
                     TotalDrinks = 0,
 
-                    AVA = ImageHandler.GetImage(Globals.RandomNumber(Start, Stop).ToString(), ImageHandler.ImageType.Avatars),
+                    AVA = ImageHandler.GetImage(avatar.ToString(), ImageHandler.ImageType.Avatars),
 
                 });
 

@@ -334,7 +334,7 @@ namespace SolnoNix.MiniGames
                     }
                 }
 
-                UpdateText();
+                Device.BeginInvokeOnMainThread(UpdateText);
             });
         }
 

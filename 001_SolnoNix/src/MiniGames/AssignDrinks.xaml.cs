@@ -69,14 +69,14 @@ namespace SolnoNix.MiniGames
 		}
         private async void HandleAssignment(object sender, EventArgs e)
 		{
+			bool raised = false;
 			try
 			{
 				// The handler unsubscribes itself on its first call and is resubscribed only in
-				// OnAppearing, which m_OnPage lets run once per page instance, so each page
+				// OnAppearing, when the page shows again after the exit page, so each page
 				// handles one assignment.
 				AssignDrinksItem.AssignEvent -= HandleAssignment;           //We are only doing this because the event is firing twice... Maybe a bug in teh List<> library that is prevent the event from firing properly. ALSO if somebody tries to exit the app by speeding through the menu it does chrash the app with event fireing twice.
-				// A second tap within 3 seconds of the last accepted one is ignored. The finally
-				// block still runs on this return and clears m_EventRaised.
+				// A second tap within 3 seconds of the last accepted one is ignored.
 				if (m_LastAssignment.AddSeconds(3) > DateTime.Now) return;
 				m_LastAssignment = DateTime.Now;
 
@@ -86,8 +86,10 @@ namespace SolnoNix.MiniGames
 					return;
 				}
 				// The flag guards against reentry while the awaited shield delay is pending. The
-				// finally block clears it on every exit path, including exceptions.
+				// finally block of the call that set it clears it on every exit path, including
+				// exceptions.
 				m_EventRaised = true;
+				raised = true;
 
 				AssignDrinksItem item = (AssignDrinksItem)sender;
 				foreach (AssignDrinksItem i in m_Players)
@@ -149,20 +151,27 @@ namespace SolnoNix.MiniGames
 			}
 			finally
 			{
-				m_EventRaised = false;
+				if (raised)
+					m_EventRaised = false;
 			}
 		}
 
         double prevWidth = 0;
+		protected override void OnDisappearing()
+		{
+			// A page left without an assignment (through the exit page) hands out nothing later.
+			AssignDrinksItem.AssignEvent -= HandleAssignment;
+			base.OnDisappearing();
+		}
 		protected override void OnAppearing()
 		{
+			// Subscribed on every appearance, as OnDisappearing lets go of the static event.
+			AssignDrinksItem.AssignEvent -= HandleAssignment;           //We are only doing this because the event is firing twice... Maybe a bug in teh List<> library that is prevent the event from firing properly. ALSO if somebody tries to exit the app by speeding through the menu it does chrash the app with event fireing twice.
+			AssignDrinksItem.AssignEvent += HandleAssignment;
 			if (m_OnPage) return;
 			m_OnPage = true;
 			try
 			{
-				AssignDrinksItem.AssignEvent -= HandleAssignment;           //We are only doing this because the event is firing twice... Maybe a bug in teh List<> library that is prevent the event from firing properly. ALSO if somebody tries to exit the app by speeding through the menu it does chrash the app with event fireing twice.
-				AssignDrinksItem.AssignEvent += HandleAssignment;
-
 				Sound.PlaySound(Sound.SoundsMP3.assign);
 				Sound.PlaySound(Sound.SoundsMP3.bkg_main);
 				int drinks = Globals.GetDrinks();

@@ -146,7 +146,7 @@ namespace SolnoNix.MiniGames
                 return;
             }
             Classes.Sound.PlaySound(Classes.Sound.SoundsMP3.knock);
-            m_Time--;
+            System.Threading.Interlocked.Decrement(ref m_Time);
         }
 
         enum ColorButton
@@ -285,7 +285,7 @@ namespace SolnoNix.MiniGames
                     m_TimeCounter++;
                     if (m_TimeCounter >= 5)
                     {
-                        m_Time--;
+                        System.Threading.Interlocked.Decrement(ref m_Time);
                         m_TimeCounter = 0;
                     }
 

@@ -664,7 +664,7 @@ namespace SolnoNix.MiniGames
 						Bottom = this.m_Player.PlayerStand.Margin.Bottom,
 						Right = this.m_Player.PlayerStand.Margin.Right,
 						Width = this.m_Player.PlayerStand.Width - (this.m_Map.TileSize * (this.m_Map.PlayerWidth / 3)),
-						Height = (this.m_Map.TileSize * this.m_Map.PlayerHeight) - this.m_Map.TileSizeY
+						Height = (this.m_Map.TileSizeY * this.m_Map.PlayerHeight) - this.m_Map.TileSizeY
 					};
 
 					// The enemy hitbox is trimmed by one tile on the left and one row at the top

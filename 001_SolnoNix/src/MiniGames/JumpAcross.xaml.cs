@@ -245,6 +245,7 @@ namespace SolnoNix.MiniGames
 				{
 					m_Map.Time = Globals.RandomNumber(25, 32);
 				}
+				m_Map.LblScore.Text = m_Map.Time.ToString();
 			});
 		}
 

@@ -299,9 +299,10 @@ namespace SolnoNix.MiniGames
         #region Score
 
         /// <summary>
-        /// Each change in m_Hit is pushed to the display once. The first tick after a change calls
-        /// UpdateScore, and the next tick records it in m_PrevHit. This is why m_PrevHit starts at
-        /// -1 and why the loss path calls UpdateText a second time.
+        /// Each change in m_Hit is pushed to the display. The first tick after a change calls
+        /// UpdateScore, and the next tick pushes it again and records it in m_PrevHit, so a miss
+        /// between the two ticks is shown too. This is why m_PrevHit starts at -1 and why the loss
+        /// path calls UpdateText a second time.
         /// </summary>
         private void UpdateText()
         {
@@ -309,6 +310,7 @@ namespace SolnoNix.MiniGames
             {
                 if (m_RefreshScore >= 1)
                 {
+                    m_Map.UpdateScore(m_Hit);
                     m_PrevHit = m_Hit;
                     m_RefreshScore = 0;
                 }
