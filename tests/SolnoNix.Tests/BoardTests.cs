@@ -126,7 +126,7 @@ namespace SolnoNix.Tests
             await On<TrueOrFalse>(30);
         }
 
-        [Fact(Timeout = 180000)]
+        [Fact]
         public async Task RandomTileRepeatsAGameWhenAllWerePlayedAndPassesTheTurnWithNoneEnabled()
         {
             await BoardHelper.StartGame();

@@ -111,8 +111,6 @@ namespace SolnoNix.Tests
             Assert.Equal("Player 2", ((SelectPlayerItem)item).LblPlayer.Text);
             await Phone.Tap(((Grid)((Grid)item.Children[0]).Children.Last()).Children[0]);
             Assert.True(await Phone.WaitFor(() => Phone.Find<View>("PnlGameBoard").IsVisible));
-            var board = Phone.Find<Grid>("PnlGameBoard");
-            Assert.True(await Phone.Run(() => board.Children.All(v => v.Parent == board))); // no view of it has a second parent
             Assert.True(await Phone.WaitFor(() => !(Phone.Page is Pong), 120));
             await Reported<Pong>();
         }

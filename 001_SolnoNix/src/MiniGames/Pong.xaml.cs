@@ -386,6 +386,8 @@ namespace SolnoNix.MiniGames
         m_Map.ControllerVsRight.Pressed += RightVs_Pressed;
         m_Map.ControllerVsRight.Released += RightVs_Released;
 
+        PnlGameBoard.Children.Add(m_Map.ControllerVsRight);
+
         m_Map.ControllerLeft = new ImageEx()
         {
           Source = ImageHandler.GetImage(ImageHandler.Images.btn_controller_yellow_up, ImageHandler.ImageType.Controller),
