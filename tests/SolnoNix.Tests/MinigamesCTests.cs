@@ -17,17 +17,23 @@ namespace SolnoNix.Tests
 
         static bool Closed<T>() => !Phone.Page.Navigation.NavigationStack.Any(p => p is T);
 
-        [Fact]
-        public async Task MathRightAnswerWinsAndItsDrinksGoToAssignDrinks()
+        /// <summary>Opens Math from its tile, starts it with the given button and taps the right answer.</summary>
+        static async Task AnswerMathRight(string start)
         {
             Assert.IsType<Mathematics>(await BoardHelper.OpenFromTile(Map.ETileType.Math));
-            Assert.False(MinigameHandler.GameStatuses.First(x => x.TileType == Map.ETileType.Math).Purchased);
-            await Phone.Tap("ImgStartX2");
+            await Phone.Tap(start);
             Assert.True(await Phone.WaitFor(() => Phone.Find<View>("PnlGame").IsVisible));
             await Task.Delay(500); // answers count once the countdown runs
             string answer = await Phone.Run(() => new DataTable().Compute(Phone.Find<Label>("LblStart").Text, null).ToString());
             int i = await Phone.Run(() => Enumerable.Range(1, 4).First(n => Phone.Find<Label>("Lbl" + n).Text == answer));
             await Phone.Tap("ImgBook" + i);
+        }
+
+        [Fact]
+        public async Task MathRightAnswerWinsAndItsDrinksGoToAssignDrinks()
+        {
+            await AnswerMathRight("ImgStartX2");
+            Assert.False(MinigameHandler.GameStatuses.First(x => x.TileType == Map.ETileType.Math).Purchased);
             Assert.True(await Phone.WaitFor(() => Phone.Page is AssignDrinks && Closed<Mathematics>(), 10));
             Assert.Equal(2, Globals.ExtraDrinks);
             Assert.Equal((1, 0, 0), (First.Wins, First.Losses, First.TotalDrinks));
@@ -36,13 +42,7 @@ namespace SolnoNix.Tests
         [Fact]
         public async Task MathFinishTappedRightAfterTheAnswerEndsTheGameOnce()
         {
-            Assert.IsType<Mathematics>(await BoardHelper.OpenFromTile(Map.ETileType.Math));
-            await Phone.Tap("ImgStart");
-            Assert.True(await Phone.WaitFor(() => Phone.Find<View>("PnlGame").IsVisible));
-            await Task.Delay(500);
-            string answer = await Phone.Run(() => new DataTable().Compute(Phone.Find<Label>("LblStart").Text, null).ToString());
-            int i = await Phone.Run(() => Enumerable.Range(1, 4).First(n => Phone.Find<Label>("Lbl" + n).Text == answer));
-            await Phone.Tap("ImgBook" + i);
+            await AnswerMathRight("ImgStart");
             await Phone.Tap("ImgFinish");
             Assert.True(await Phone.WaitFor(() => Phone.Page is AssignDrinks && Closed<Mathematics>()));
             await Task.Delay(6000); // past the delay after the answer
