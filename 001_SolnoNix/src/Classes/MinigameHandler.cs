@@ -218,6 +218,7 @@ namespace SolnoNix.Classes
             // Start tile, and a Finish tile has to be reached again.
             var open = GameStatuses.Where(x => x.Enabled && x.TileType > Map.ETileType.Random && (int)x.TileType <= Map.MINI_GAMES).Select(x => x.TileType).ToList();
             if (open.Count == 0) { m_IsLastTile = false; NextTurn(); return; }
+            bool unplayedLeft = open.Any(x => !CurrentPlayer.PreviousMinigames.Contains(x));
 
             while (true)
             {
@@ -236,7 +237,7 @@ namespace SolnoNix.Classes
                 
                 // If we have more than 2 mini games then we dont allow previous games, while an open
                 // game is left that is not one of them
-                if (GameStatuses.Where(x => x.Enabled).Count() > 2 && open.Any(x => !CurrentPlayer.PreviousMinigames.Contains(x)))
+                if (GameStatuses.Where(x => x.Enabled).Count() > 2 && unplayedLeft)
                     if (CurrentPlayer.PreviousMinigames.Contains(type))
                         continue;
 
