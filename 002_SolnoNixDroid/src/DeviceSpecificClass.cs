@@ -563,10 +563,10 @@ namespace SolnoNix.Droid
         {
             try
             {
-                var inApp = RealCustomEv;
-                if (inApp != null)
+                var customEv = RealCustomEv;
+                if (customEv != null)
                 {
-                    inApp(null, new LogCustomArgs { Ev = ev });
+                    customEv(null, new LogCustomArgs { Ev = ev });
                 }
             }
             catch
