@@ -1216,9 +1216,9 @@ namespace SolnoNix
 
             {
 
-                // PaymentID -1 is handed to PaymentHandler both for the product lookup and for the
-                // payment.
-                var PaymentID = -1;
+                // The AllMinigames payment index is handed to PaymentHandler both for the product
+                // lookup and for the payment.
+                var PaymentID = (int)PaymentHandler.GameIndexForPayment.AllMinigames;
 
 
 

@@ -95,7 +95,6 @@ namespace SolnoNix.Classes
 
         public static string DrinkWord()
         {
-            IsiOS();
             return "Drink";
         }
 

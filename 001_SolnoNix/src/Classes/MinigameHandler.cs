@@ -222,9 +222,8 @@ namespace SolnoNix.Classes
 
             while (true)
             {
-                // The roll is cast straight to Map.ETileType and matched against case numbers 2 to
-                // 19 below. Enum order and these numbers must stay in step, or the wrong game is
-                // launched.
+                // The roll is cast straight to Map.ETileType and matched against the ETileType
+                // cases below.
                 int randomGame = Globals.RandomNumber(2, Map.MINI_GAMES);
 
                 // Skip it if not enabled (exception will get thrown which means its not purchsed or enabled skip it)
@@ -246,24 +245,24 @@ namespace SolnoNix.Classes
                     // A roll that fails this extra check goes back to the top of the loop and
                     // picks again. So games with a check come up less often than those without
                     // one.
-                    case 2:     if (Globals.RandomNumber(1, 4) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new DrawCard());});    break; } continue;
-                    case 3:     if (Globals.RandomNumber(1, 4) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new JumpAcross());});break; } continue;
-                    case 4:                                         Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new TrueOrFalse());});break;
-                    case 5:                                         Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Flags());});    break;
-                    case 6:     if (Globals.RandomNumber(1, 7) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Runner());});   break; } continue;
-                    case 7:     if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Chest());});    break; } continue;
-                    case 8:     if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Hovercraft());});  break; } continue;
-                    case 9:     if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Pong());});     break; } continue;
-                    case 10:    if (Globals.RandomNumber(1, 4) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Arrows());});   break; } continue;
-                    case 11:    if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Obstacles());});break; } continue;
-                    case 12:    if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Moles());});    break; } continue;
-                    case 13:                                        Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Mathematics());});break;
-                    case 14:    if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Remember());});break; } continue;
-                    case 15:    if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Fortune());});break; } continue;
-                    case 16:                                        Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Knowledge());});  break;
-                    case 17:                                        Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new SolnoNix.MiniGames.Gatherer());});  break;
-                    case 18:                                        Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new SlingShot());});  break;
-                    case 19:                                        Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Timing());});  break;
+                    case (int)Map.ETileType.DrawCard:       if (Globals.RandomNumber(1, 4) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new DrawCard());});    break; } continue;
+                    case (int)Map.ETileType.JumpAcross:     if (Globals.RandomNumber(1, 4) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new JumpAcross());});break; } continue;
+                    case (int)Map.ETileType.TrueOrFalse:                                          Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new TrueOrFalse());});break;
+                    case (int)Map.ETileType.Flags:                                                Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Flags());});    break;
+                    case (int)Map.ETileType.Runner:         if (Globals.RandomNumber(1, 7) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Runner());});   break; } continue;
+                    case (int)Map.ETileType.Chest:          if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Chest());});    break; } continue;
+                    case (int)Map.ETileType.Airplane:       if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Hovercraft());});  break; } continue;
+                    case (int)Map.ETileType.Pong:           if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Pong());});     break; } continue;
+                    case (int)Map.ETileType.Arrows:         if (Globals.RandomNumber(1, 4) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Arrows());});   break; } continue;
+                    case (int)Map.ETileType.Obstacles:      if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Obstacles());});break; } continue;
+                    case (int)Map.ETileType.Moles:          if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Moles());});    break; } continue;
+                    case (int)Map.ETileType.Math:                                                 Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Mathematics());});break;
+                    case (int)Map.ETileType.Remember:       if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Remember());});break; } continue;
+                    case (int)Map.ETileType.Fortune:        if (Globals.RandomNumber(1, 5) != 1){ Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Fortune());});break; } continue;
+                    case (int)Map.ETileType.Knowledge:                                            Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Knowledge());});  break;
+                    case (int)Map.ETileType.Gatherer:                                             Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new SolnoNix.MiniGames.Gatherer());});  break;
+                    case (int)Map.ETileType.SlingShot:                                            Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new SlingShot());});  break;
+                    case (int)Map.ETileType.Timing:                                               Device.BeginInvokeOnMainThread(() => { PageHandler.ShowPage(new Timing());});  break;
 
                     // An unmatched number leaves the loop without showing any page, and the type
                     // is still recorded.
@@ -421,9 +420,6 @@ namespace SolnoNix.Classes
                 if (type == Map.ETileType.JumpAcross)
                     enabled = false;
             }
-
-            if (!Globals.IsAndroid())
-                Globals.IsiOS();
 
             //Set the leaderboard score
             Object objLetterboardSave;

@@ -215,26 +215,26 @@ namespace SolnoNix.Classes
                             switch (p.ProductId)
                             {
                                 case "spaceships":
-                                case "SpaceShipMinigame": index = 1; tile = Map.ETileType.Arrows; break;
+                                case "SpaceShipMinigame": index = (int)GameIndexForPayment.Spaceship; tile = Map.ETileType.Arrows; break;
                                 case "Chance":
-                                case "chance": index = 3; tile = Map.ETileType.DrawCard; break;
+                                case "chance": index = (int)GameIndexForPayment.Chance; tile = Map.ETileType.DrawCard; break;
                                 case "Chest":
-                                case "chest": index = 2; tile = Map.ETileType.Chest; break;
+                                case "chest": index = (int)GameIndexForPayment.Chest; tile = Map.ETileType.Chest; break;
                                 case "pong":
-                                case "Pong": index = 8; tile = Map.ETileType.Pong; break;
+                                case "Pong": index = (int)GameIndexForPayment.Pong; tile = Map.ETileType.Pong; break;
                                 case "runner":
-                                case "Runner": index = 9; tile = Map.ETileType.Runner; break;
+                                case "Runner": index = (int)GameIndexForPayment.Runner; tile = Map.ETileType.Runner; break;
                                 case "moles":
-                                case "Moles": index = 12; tile = Map.ETileType.Moles; break;
+                                case "Moles": index = (int)GameIndexForPayment.Moles; tile = Map.ETileType.Moles; break;
                                 case "math":
-                                case "Math": index = 13; tile = Map.ETileType.Math; break;
+                                case "Math": index = (int)GameIndexForPayment.Math; tile = Map.ETileType.Math; break;
                                 case "jump":
-                                case "Jump": index = 6; tile = Map.ETileType.JumpAcross; break;
+                                case "Jump": index = (int)GameIndexForPayment.Jump; tile = Map.ETileType.JumpAcross; break;
                                 case "fortune":
-                                case "Fortune": index = 15; tile = Map.ETileType.Fortune; break;
+                                case "Fortune": index = (int)GameIndexForPayment.Fortune; tile = Map.ETileType.Fortune; break;
                                 case "slingshot":
                                 case "Slingshot":
-                                case "SlingShot": index = 18; tile = Map.ETileType.SlingShot; break;
+                                case "SlingShot": index = (int)GameIndexForPayment.SlingShot; tile = Map.ETileType.SlingShot; break;
                                 case "AllMinigamesOS":
                                 case "allminigames":
                                     try

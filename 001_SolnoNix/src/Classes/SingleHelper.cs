@@ -154,7 +154,7 @@ namespace SolnoNix.Classes
                     ProductID = ProductID.ToLower();
                 }
                 // Any result other than PURCHASED, including an exception, is reported as false.
-                int r = (int)await PaymentHandler.HandlePayment(ProductID, true, 1, _this);
+                int r = (int)await PaymentHandler.HandlePayment(ProductID, true, (int)PaymentHandler.GameIndexForPayment.Spaceship, _this);
                 if (r == (int)PaymentHandler.PaymentResult.Success)
                 {
                     return true;
@@ -220,12 +220,11 @@ namespace SolnoNix.Classes
                 var purchases = await billing.GetPurchasesAsync(ItemType.InAppPurchase);
                 if (purchases != null && purchases.Any())
                 {
-                    bool failed = false;
+                    bool restored = false;
                     foreach (InAppBillingPurchase purchase in purchases)
                     {
                         // Only purchased or restored entries for this product set the unlock.
-                        // Despite its name, the failed flag is true when at least one entry
-                        // matched.
+                        // restored is true when at least one entry matched.
                         if (purchase.State == PurchaseState.Purchased || purchase.State == PurchaseState.Restored)
                         {
                             switch (purchase.ProductId)
@@ -236,13 +235,13 @@ namespace SolnoNix.Classes
                                     // entry, so duplicate purchases just repeat the same write.
                                     Application.Current.Properties["Purchased|True"] = true;
                                     await Application.Current.SavePropertiesAsync();
-                                    failed = true;
+                                    restored = true;
                                     break;
                             }
                         }
                     }
 
-                    if (failed)
+                    if (restored)
                     {
                         Sound.PlaySound(Sound.SoundsMP3.won);
                     }

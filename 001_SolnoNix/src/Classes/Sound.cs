@@ -72,7 +72,7 @@ namespace SolnoNix.Classes
                 Globals.Log("StopBkg() ex: " + ex);
             }
         }
-        public static void UnusedFunction(string data)
+        public static void TrackWindowsEvent(string data)
         {
             try
             {
