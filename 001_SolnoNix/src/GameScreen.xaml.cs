@@ -179,7 +179,7 @@ namespace SolnoNix
 
                         // Tiles are square and the board has Max_X + 1 columns. Example: newWidth
                         // 550 with Max_X 10 gives TileSize 50, and the remainder is dropped.
-                        m_TiledMap.TileSize = ((int)newWidth / (m_TiledMap.Max_X + 1));
+                        m_TiledMap.TileSize = (newWidth / (m_TiledMap.Max_X + 1));
 
                         PlayGround.WidthRequest = (m_TiledMap.TileSize * (m_TiledMap.Max_X + 1));
                         // The height holds Max_Y + 2 rows, one more than the tile rows, which
@@ -269,8 +269,7 @@ namespace SolnoNix
         {
             // The four page buttons share m_LastButton, so any of them locks all four for 2
             // seconds and a double tap can't open two pages.
-            DateTime canRaise = m_LastButton.AddSeconds(2);
-            if (canRaise > DateTime.Now)
+            if (m_LastButton.AddSeconds(2) > DateTime.Now)
                 return;
 
             m_LastButton = DateTime.Now;
@@ -279,8 +278,7 @@ namespace SolnoNix
 
         private void Help_Released(object sender, EventArgs e)
         {
-            DateTime canRaise = m_LastButton.AddSeconds(2);
-            if (canRaise > DateTime.Now)
+            if (m_LastButton.AddSeconds(2) > DateTime.Now)
                 return;
 
             m_LastButton = DateTime.Now;
@@ -289,8 +287,7 @@ namespace SolnoNix
 
         private void CloseGame_Released(object sender, EventArgs e)
         {
-            DateTime canRaise = m_LastButton.AddSeconds(2);
-            if (canRaise > DateTime.Now)
+            if (m_LastButton.AddSeconds(2) > DateTime.Now)
                 return;
 
             m_LastButton = DateTime.Now;
@@ -299,8 +296,7 @@ namespace SolnoNix
 
         private void Stats_Released(object sender, EventArgs e)
         {
-            DateTime canRaise = m_LastButton.AddSeconds(2);
-            if (canRaise > DateTime.Now)
+            if (m_LastButton.AddSeconds(2) > DateTime.Now)
                 return;
 
             m_LastButton = DateTime.Now;
@@ -344,8 +340,7 @@ namespace SolnoNix
         /// </summary>
         private async void Dice_Released(object sender, EventArgs e)
         {
-            DateTime canRaise = m_LastDice.AddSeconds(3);
-            if (canRaise > DateTime.Now)
+            if (m_LastDice.AddSeconds(3) > DateTime.Now)
                 return;
 
             m_LastDice = DateTime.Now;
@@ -747,8 +742,7 @@ namespace SolnoNix
         /// </summary>
         private void LostMiniGame(object sender, EventArgs e)
         {
-            DateTime canRaise = m_LastLost.AddSeconds(3);
-            if (canRaise > DateTime.Now)
+            if (m_LastLost.AddSeconds(3) > DateTime.Now)
             {
                 Globals.Log("Lost raised twice!");
             }
@@ -991,8 +985,7 @@ namespace SolnoNix
                 MinigameHandler.FinishedUnhookEvent += FinishedUnhook;
             }
 
-            string player = MinigameHandler.CurrentPlayer.Name;
-            LblDiceHeaderName.Text = player;
+            LblDiceHeaderName.Text = MinigameHandler.CurrentPlayer.Name;
 
             Sound.PlaySound(SoundsMP3.bkg_main);
         }
