@@ -210,7 +210,6 @@ namespace SolnoNix.MiniGames
             // Shooting plays its own laser sound in ShootArrow, so the button's click sound is
             // turned off.
             m_Map.ControllerShoot.UseSound = false;
-            m_Map.ControllerShoot.UseSound = false;
 
             PnlBase.Children.Add(controllerLeftPanel);
 
@@ -339,8 +338,8 @@ namespace SolnoNix.MiniGames
         }
 
         /// <summary>
-        /// Shows the seconds left, for example Time 15 minus ElapsedTime 4 gives "4"... it shows
-        /// 11. The score image is redrawn once per new hit count: the next call records m_PrevHit
+        /// Shows the seconds left, for example Time 15 minus ElapsedTime 4 shows 11. The score
+        /// image is redrawn once per new hit count: the next call records m_PrevHit
         /// and resets the refresh counter.
         /// </summary>
         private void UpdateText()
@@ -580,19 +579,15 @@ namespace SolnoNix.MiniGames
                         PnlGameBoard.WidthRequest = m_Map.TileSize * m_Map.Max_X;
                         PnlGameBoard.HeightRequest = m_Map.TileSizeY * m_Map.Max_Y;
                         m_Player.PlayerStand.WidthRequest = m_Map.TileSize * m_Map.PlayerWidth;
-                        m_Player.PlayerStand.HeightRequest = m_Map.TileSizeY *
-m_Map.PlayerHeight;
+                        m_Player.PlayerStand.HeightRequest = m_Map.TileSizeY * m_Map.PlayerHeight;
                         m_Player.PlayerDead.WidthRequest = m_Map.TileSize * m_Map.PlayerWidth;
-                        m_Player.PlayerDead.HeightRequest = m_Map.TileSizeY *
-m_Map.PlayerHeight;
+                        m_Player.PlayerDead.HeightRequest = m_Map.TileSizeY * m_Map.PlayerHeight;
                         m_Player.PlayerHit.WidthRequest = m_Map.TileSize * m_Map.PlayerWidth;
                         m_Player.PlayerHit.HeightRequest = m_Map.TileSizeY * m_Map.PlayerHeight;
                         m_Player.PlayerWalk.WidthRequest = m_Map.TileSize * m_Map.PlayerWidth;
-                        m_Player.PlayerWalk.HeightRequest = m_Map.TileSizeY *
-m_Map.PlayerHeight;
+                        m_Player.PlayerWalk.HeightRequest = m_Map.TileSizeY * m_Map.PlayerHeight;
                         m_Player.PlayerWalk2.WidthRequest = m_Map.TileSize * m_Map.PlayerWidth;
-                        m_Player.PlayerWalk2.HeightRequest = m_Map.TileSizeY *
-m_Map.PlayerHeight;
+                        m_Player.PlayerWalk2.HeightRequest = m_Map.TileSizeY * m_Map.PlayerHeight;
                         // The score images and timer are sized from the screen width alone, so
                         // they keep their proportions whatever the screen height.
                         var coinSize = width / m_Map.ScoreSizeX;
@@ -723,14 +718,14 @@ m_Map.PlayerHeight;
                                 enemy.X = 0;
                             }
                             enemy.Y = Globals.RandomNumber(3, 25);                            
-                            var eWidth = Globals.RandomNumber(eSizeMin, eSizeMax);
+                            var eSize = Globals.RandomNumber(eSizeMin, eSizeMax);
                             // Ships are 1.5 times as wide as they are tall. For example, a size of
                             // 7 gives a width of 7 + 3 = 10 and a height of 7.
-                            var eWidthY = (int)((double)eWidth * 0.5f);
-                            enemy.Width = eWidth + eWidthY;
-                            enemy.Height = eWidth;
-                            enemy.TileImage.WidthRequest = (eWidth + eWidthY) * m_Map.TileSize;
-                            enemy.TileImage.HeightRequest = eWidth * m_Map.TileSizeY;
+                            var eHalfSize = (int)((double)eSize * 0.5f);
+                            enemy.Width = eSize + eHalfSize;
+                            enemy.Height = eSize;
+                            enemy.TileImage.WidthRequest = (eSize + eHalfSize) * m_Map.TileSize;
+                            enemy.TileImage.HeightRequest = eSize * m_Map.TileSizeY;
                             enemy.TileImage.IsVisible = true;
                             enemy.TileImage.Margin = new Thickness(enemy.X * m_Map.TileSize, enemy.Y * m_Map.TileSizeY, enemy.TileImage.Margin.Right, enemy.TileImage.Margin.Bottom);
                         }
@@ -765,12 +760,12 @@ m_Map.PlayerHeight;
                     enemy.TileImage.Margin = new Thickness(enemy.X * m_Map.TileSize, enemy.Y * m_Map.TileSizeY, enemy.TileImage.Margin.Right, enemy.TileImage.Margin.Bottom);
                     if (m_Arrow.IsMoving)
                     {
-                        var eRectangle = new Rectangle { Left = m_Arrow.TileImage.Margin.Left, Top = m_Arrow.TileImage.Margin.Top, Bottom = m_Arrow.TileImage.Margin.Bottom, Right = m_Arrow.TileImage.Margin.Right, Width = m_Arrow.TileImage.Width, Height = m_Arrow.TileImage.Height };
+                        var arrowRect = new Rectangle { Left = m_Arrow.TileImage.Margin.Left, Top = m_Arrow.TileImage.Margin.Top, Bottom = m_Arrow.TileImage.Margin.Bottom, Right = m_Arrow.TileImage.Margin.Right, Width = m_Arrow.TileImage.Width, Height = m_Arrow.TileImage.Height };
                         // The ship's hit box is moved in by one map unit on the top and left and
                         // shrunk by one unit. A shot that only touches the edge of the image does
                         // not count.
-                        var tileBig = new Rectangle { Left = enemy.TileImage.Margin.Left + m_Map.TileSize, Top = enemy.TileImage.Margin.Top + m_Map.TileSizeY, Bottom = enemy.TileImage.Margin.Bottom, Right = enemy.TileImage.Margin.Right, Width = enemy.TileImage.Width - m_Map.TileSize, Height = enemy.TileImage.Height - m_Map.TileSizeY };
-                        if (eRectangle.IntersectsWith(tileBig) && !enemy.IsHit)
+                        var enemyRect = new Rectangle { Left = enemy.TileImage.Margin.Left + m_Map.TileSize, Top = enemy.TileImage.Margin.Top + m_Map.TileSizeY, Bottom = enemy.TileImage.Margin.Bottom, Right = enemy.TileImage.Margin.Right, Width = enemy.TileImage.Width - m_Map.TileSize, Height = enemy.TileImage.Height - m_Map.TileSizeY };
+                        if (arrowRect.IntersectsWith(enemyRect) && !enemy.IsHit)
                         {
                             if (Globals.RandomNumber(1, 2) == 1)
                             {

@@ -151,10 +151,7 @@ namespace SolnoNix.MiniGames
 
 			// The card is drawn between the Drink and HugOrDrink values, so None is requested only
 			// if RandomNumber returns a value below its lower bound.
-			int i = (int)Cards.Drink;
-			int ii = (int)Cards.HugOrDrink;
-
-			Cards c = (Cards)Globals.RandomNumber(i, ii);
+			Cards c = (Cards)Globals.RandomNumber((int)Cards.Drink, (int)Cards.HugOrDrink);
 			switch (c){
 			// None shares the Drink branch, so an out-of-range low value still produces a valid
 			// card.

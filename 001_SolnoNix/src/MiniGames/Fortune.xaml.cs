@@ -8,7 +8,7 @@ namespace SolnoNix.MiniGames {
 	public partial class Fortune : ContentPage {
 		bool m_Won, m_IsRunning;
 		int m_OwnDrinsk;
-		DateTime m_LastFinish, m_LastTrue;
+		DateTime m_LastFinish, m_LastSpin;
 		bool m_OnPage;
 		int m_Spins;
 
@@ -61,10 +61,10 @@ namespace SolnoNix.MiniGames {
 		void Spin_Released(object sender, EventArgs e) {
 			// Spin is ignored within 3 seconds of the last accepted press and while a spin is
 			// running, so a double tap cannot start two spins.
-			if (m_LastTrue.AddSeconds(3) > DateTime.Now || m_IsRunning) {
+			if (m_LastSpin.AddSeconds(3) > DateTime.Now || m_IsRunning) {
 				return;
 			}
-			m_LastTrue = DateTime.Now;
+			m_LastSpin = DateTime.Now;
 			m_IsRunning = true;
 			SpinIt();
 		}

@@ -83,7 +83,7 @@ namespace SolnoNix.MiniGames
 
 		private int m_PreviousHeight;
 
-		private int prevWaitTime;
+		private int m_PrevElapsedTime;
 
 		private int m_SmokeCounter;
 
@@ -133,15 +133,8 @@ namespace SolnoNix.MiniGames
 				m_Map.StartPosDivider = 6;
 				m_Map.PlayerHeight = 5;
 				m_Map.PlayerWidth = 6;
-				if (Globals.IsTesting)
+				if (!Globals.IsTesting)
 				{
-					m_Map.Max_X = 80;
-					m_Map.Max_X = 80;
-				}
-				else
-				{
-					m_Map.Max_X = 80;
-					m_Map.Max_X = 80;
 					m_Map.LblScore.Text = "";
 				}
 
@@ -396,7 +389,7 @@ namespace SolnoNix.MiniGames
 									// In testing mode the label counts up the seconds survived and
 									// the round never ends on time; only a crash ends it.
 									this.m_Map.ElapsedTime = (int)(sw.ElapsedMilliseconds / 1000);
-									if (this.prevWaitTime != this.m_Map.ElapsedTime)
+									if (this.m_PrevElapsedTime != this.m_Map.ElapsedTime)
 									{
 										this.m_Map.LblScore.Text = this.m_Map.ElapsedTime.ToString();
 									}
@@ -404,7 +397,7 @@ namespace SolnoNix.MiniGames
 								else
 								{
 									this.m_Map.ElapsedTime = (int)(sw.ElapsedMilliseconds / 1000);
-									if (this.prevWaitTime != this.m_Map.ElapsedTime)
+									if (this.m_PrevElapsedTime != this.m_Map.ElapsedTime)
 									{
 										// Shows the seconds left; for example, with Time 40 and 12
 										// seconds elapsed the label reads 28.

@@ -141,7 +141,7 @@ namespace SolnoNix.MiniGames
 				if (m_Player != null && m_Player.PlayerStand != null &&
 					m_Map != null && m_Map.ControllerJump != null &&
 					m_Map.ControllerLeft != null && m_Map.ControllerRight != null &&
-					m_Map.ControllerRight != null && m_Map.ImgTimer != null)
+					m_Map.ImgTimer != null)
 					RenderGameObjects();
 			}
 			catch (Exception e)
@@ -607,15 +607,15 @@ namespace SolnoNix.MiniGames
 					foreach (var tile in m_Map.MapTiles.Where(t => t.IsBlocked || t.IsFinish))
 					{
 						// Only the top row of a cliff counts for landing. Example: Height 3,
-						// TileSizeY 10 gives a 30-unit image, other = 20, and a 10-unit test strip
+						// TileSizeY 10 gives a 30-unit image, heightCut = 20, and a 10-unit test strip
 						// at the top of the cliff.
-						var other = (int)((tile.Height - 1) * m_Map.TileSizeY);
+						var heightCut = (int)((tile.Height - 1) * m_Map.TileSizeY);
 
 						if (tile.IsFinish)
 						{
 							// For the coin the whole body is tested and the coin rectangle is made
 							// one tile taller, so touching it from any side while falling wins.
-							other = (int)(-m_Map.TileSizeY);
+							heightCut = (int)(-m_Map.TileSizeY);
 							pRect.Top = m_Player.PlayerStand.Margin.Top;
 							pRect.Height = (m_Map.PlayerHeight * m_Map.TileSizeY);
 						}
@@ -632,7 +632,7 @@ namespace SolnoNix.MiniGames
 							Bottom = tile.TileImage.Margin.Bottom,
 							Right = tile.TileImage.Margin.Right,
 							Width = tile.TileImage.Width,
-							Height = tile.TileImage.Height - other
+							Height = tile.TileImage.Height - heightCut
 						};
 
 						if (pRect.IntersectsWith(tRect))
@@ -1123,76 +1123,76 @@ namespace SolnoNix.MiniGames
 
 			AddBlock(currentX, currentY, 3, 2, true, false);
 
-			int height = 3;
-			int width = 0;
+			int enemySize = 3;
+			int enemyX = 0;
 
 			if (Globals.RandomNumber(1, 2) == 1)
 			{
-				height = Globals.RandomNumber(3, 5);
+				enemySize = Globals.RandomNumber(3, 5);
 				// Enemies on the left use columns 1 to Max_X / 2 - 5 (1–20) and on the right Max_X
 				// / 2 + 7 to Max_X - 3 (32–47), keeping the middle free of enemies.
-				width = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
-				AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+				enemyX = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
+				AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 			}
 
 			if (Globals.RandomNumber(1, 2) == 1)
 			{
-				height = Globals.RandomNumber(3, 5);
-				width = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
-				AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+				enemySize = Globals.RandomNumber(3, 5);
+				enemyX = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
+				AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 			}
 
 			// Hard adds two fixed enemies plus two optional ones; normal adds one fixed enemy plus
 			// three with a 1-in-6 chance each; easy keeps only the two optional enemies above.
 			if (m_Difficult == 2)
 			{
-				height = Globals.RandomNumber(3, 6);
-				width = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
-				AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+				enemySize = Globals.RandomNumber(3, 6);
+				enemyX = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
+				AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 
-				height = Globals.RandomNumber(3, 6);
-				width = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
-				AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+				enemySize = Globals.RandomNumber(3, 6);
+				enemyX = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
+				AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 
 				if (Globals.RandomNumber(1, 2) == 1)
 				{
-					height = Globals.RandomNumber(3, 5);
-					width = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
-					AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+					enemySize = Globals.RandomNumber(3, 5);
+					enemyX = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
+					AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 				}
 
 				if (Globals.RandomNumber(1, 2) == 1)
 				{
-					height = Globals.RandomNumber(3, 5);
-					width = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
-					AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+					enemySize = Globals.RandomNumber(3, 5);
+					enemyX = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
+					AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 				}
 			}
 			else if (m_Difficult == 1)
 			{
-				height = Globals.RandomNumber(3, 5);
-				width = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
-				AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+				enemySize = Globals.RandomNumber(3, 5);
+				enemyX = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
+				AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 
 				if (Globals.RandomNumber(1, 6) == 1)
 				{
-					height = Globals.RandomNumber(3, 5);
-					width = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
-					AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+					enemySize = Globals.RandomNumber(3, 5);
+					enemyX = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
+					AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 				}
 
 				if (Globals.RandomNumber(1, 6) == 1)
 				{
-					height = Globals.RandomNumber(2, 4);
-					width = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
-					AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+					enemySize = Globals.RandomNumber(2, 4);
+					enemyX = Globals.RandomNumber(1, m_Map.Max_X / 2 - 5);
+					AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 				}
 
 				if (Globals.RandomNumber(1, 6) == 1)
 				{
-					height = Globals.RandomNumber(2, 4);
-					width = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
-					AddBlock(width, Globals.RandomNumber(1, 5), height, height, false, true);
+					enemySize = Globals.RandomNumber(2, 4);
+					enemyX = Globals.RandomNumber(m_Map.Max_X / 2 + 7, m_Map.Max_X - 3);
+					AddBlock(enemyX, Globals.RandomNumber(1, 5), enemySize, enemySize, false, true);
 				}
 			}
 		}

@@ -398,9 +398,9 @@ namespace SolnoNix.MiniGames
                                 if (Globals.IsTesting)
                                 {
                                     m_Map.ElapsedTime = (int)(Time.ElapsedMilliseconds / 1000);
-                                    if (prevWaitTime != m_Map.ElapsedTime)
+                                    if (m_PrevElapsedTime != m_Map.ElapsedTime)
                                     {
-                                        prevWaitTime = m_Map.ElapsedTime;
+                                        m_PrevElapsedTime = m_Map.ElapsedTime;
                                         m_Map.LblScore.Text = m_Map.ElapsedTime.ToString();
                                     }
                                 }
@@ -408,9 +408,9 @@ namespace SolnoNix.MiniGames
                                 else
                                 {
                                     m_Map.ElapsedTime = (int)(Time.ElapsedMilliseconds / 1000);
-                                    if (prevWaitTime != m_Map.ElapsedTime)
+                                    if (m_PrevElapsedTime != m_Map.ElapsedTime)
                                     {
-                                        prevWaitTime = m_Map.ElapsedTime;
+                                        m_PrevElapsedTime = m_Map.ElapsedTime;
                                         m_Map.LblScore.Text = (m_Map.Time - m_Map.ElapsedTime).ToString();
                                     }
 
@@ -605,8 +605,7 @@ namespace SolnoNix.MiniGames
                                 // against TileImage.ClassId.
                                 T.TileHitBox.ClassId = "Ene" + T.X.ToString() + T.Y.ToString();
                                 T.TileImage.ClassId = "Ene" + T.X.ToString() + T.Y.ToString();
-                                T.TileEnemy1.ClassId = "Ene" + T.X.ToString() + T.Y.ToString()
-                                   ;
+                                T.TileEnemy1.ClassId = "Ene" + T.X.ToString() + T.Y.ToString();
                                 T.TileEnemy1.Source = ImageHandler.GetImage(ImageHandler.Images.mole_1, ImageHandler.ImageType.Graphics);
                                 T.IsEnemy = true;
                                 T.IsFriendly = false;
@@ -1128,7 +1127,7 @@ namespace SolnoNix.MiniGames
         /// <summary>
         /// Last whole second shown, so the label is only rewritten when the second changes.
         /// </summary>
-        private int prevWaitTime = 0;
+        private int m_PrevElapsedTime = 0;
         private bool m_IsSetUp = false;
 
         DateTime m_LastStart = DateTime.Now;

@@ -217,7 +217,7 @@ namespace SolnoNix.MiniGames
 
                 // Needs every control that RenderGameObjects sizes; a partial setup would throw
                 // inside the render.
-                if (m_Player != null && m_Player.PlayerStand != null && m_Map != null && m_Map.ControllerShoot != null && m_Map.ControllerLeft != null && m_Map.ControllerRight != null && m_Map.ImageScore0 != null && m_Map.ControllerRight != null && m_Map.ImageScore0 != null)
+                if (m_Player != null && m_Player.PlayerStand != null && m_Map != null && m_Map.ControllerShoot != null && m_Map.ControllerLeft != null && m_Map.ControllerRight != null && m_Map.ImageScore0 != null)
                 {
                     RenderGameObjects();
                 }
@@ -847,10 +847,10 @@ namespace SolnoNix.MiniGames
             // Limits how many tiles can move at once. The count includes the arrow and every
             // moving enemy.
             int maxArrow = 10; // If more they will not spawn
-            int difEnemySpeedMin = 1;
-            int difEnemySpeedMax = 2;
+            int difEnemySpawnChance = 1;
+            int difEnemySpeedMin = 2;
 
-            int difEnemyDirectionMin = 2;
+            int difEnemySpeedMax = 2;
 
             int difEnemyWidthHeightMin = 5;
             int difEnemyWidthHeightMax = 5;
@@ -861,10 +861,10 @@ namespace SolnoNix.MiniGames
             if (m_Difficult == 2) // Hard
             {
                 maxArrow = 20; // If more they will not spawn
-                difEnemySpeedMin = 1;
-                difEnemySpeedMax = 2;
+                difEnemySpawnChance = 1;
+                difEnemySpeedMin = 2;
 
-                difEnemyDirectionMin = 4;
+                difEnemySpeedMax = 4;
 
                 difEnemyWidthHeightMin = 8;
                 difEnemyWidthHeightMax = 14;
@@ -875,10 +875,10 @@ namespace SolnoNix.MiniGames
             else if (m_Difficult == 1) // Normal
             {
                 maxArrow = 10; // If more they will not spawn
-                difEnemySpeedMin = 1;
-                difEnemySpeedMax = 2;
+                difEnemySpawnChance = 1;
+                difEnemySpeedMin = 2;
 
-                difEnemyDirectionMin = 2;
+                difEnemySpeedMax = 2;
 
                 difEnemyWidthHeightMin = 10;
                 difEnemyWidthHeightMax = 10;
@@ -889,10 +889,10 @@ namespace SolnoNix.MiniGames
             else // Easy
             {
                 maxArrow = 10; // If more they will not spawn
-                difEnemySpeedMin = 1;
-                difEnemySpeedMax = 2;
+                difEnemySpawnChance = 1;
+                difEnemySpeedMin = 2;
 
-                difEnemyDirectionMin = 2;
+                difEnemySpeedMax = 2;
 
                 difEnemyWidthHeightMin = 8;
                 difEnemyWidthHeightMax = 8;
@@ -914,12 +914,10 @@ namespace SolnoNix.MiniGames
                 {
                     if (m_Map.MapTiles.Where(x => x.IsMoving == true).Count() < maxArrow)
                     {
-                        // Globals.RandomNumber is called with the difficulty values in these
-                        // argument positions; the names do not match the roles they play here.
-                        if (Globals.RandomNumber(1, difEnemySpeedMin) == 1)
+                        if (Globals.RandomNumber(1, difEnemySpawnChance) == 1)
                         {
                             ene.Direction = Globals.RandomNumber(0, difEnemyDirectionPath);
-                            ene.EnemySpeed = Globals.RandomNumber(difEnemySpeedMax, difEnemyDirectionMin);
+                            ene.EnemySpeed = Globals.RandomNumber(difEnemySpeedMin, difEnemySpeedMax);
                             ene.TileImage.Source = ene.DefaultImage;
                             ene.IsMoving = true;
                             ene.IsHit = false;
@@ -937,16 +935,15 @@ namespace SolnoNix.MiniGames
                             }
 
                             // Enemies spawn between row 5 and row 15.
-                            int y = Globals.RandomNumber(5, 15);
-                            ene.Y = y;
+                            ene.Y = Globals.RandomNumber(5, 15);
 
-                            int minsize = Globals.RandomNumber(difEnemyWidthHeightMin, difEnemyWidthHeightMax);
-                            int minsizex = minsize + (minsize / 2);
-                            ene.Width = minsizex;
-                            ene.Height = minsize;
+                            int size = Globals.RandomNumber(difEnemyWidthHeightMin, difEnemyWidthHeightMax);
+                            int sizeX = size + (size / 2);
+                            ene.Width = sizeX;
+                            ene.Height = size;
 
-                            ene.TileImage.WidthRequest = minsizex * m_Map.TileSize;
-                            ene.TileImage.HeightRequest = minsize * m_Map.TileSizeY;
+                            ene.TileImage.WidthRequest = sizeX * m_Map.TileSize;
+                            ene.TileImage.HeightRequest = size * m_Map.TileSizeY;
                             ene.TileImage.IsVisible = true;
 
                             ene.TileImage.Margin = new Thickness(ene.X * m_Map.TileSize, ene.Y * m_Map.TileSizeY, ene.TileImage.Margin.Right, ene.TileImage.Margin.Bottom);
@@ -1287,9 +1284,7 @@ namespace SolnoNix.MiniGames
             {
                 ImageSource imgSource;
 
-                int imgIndex2 = Globals.RandomNumber(1, 2);
-
-                if (imgIndex2 == 1)
+                if (Globals.RandomNumber(1, 2) == 1)
                 {
                     imgSource = ImageHandler.GetImage(ImageHandler.Images.coin, ImageHandler.ImageType.Graphics);
                 }

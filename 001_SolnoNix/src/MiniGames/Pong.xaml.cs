@@ -1171,12 +1171,12 @@ namespace SolnoNix.MiniGames
         }
 
         // Check sides
-        int k = 35;
+        int guardSize = 35;
 
-        var topLeft = new Rectangle { Left = (m_Map.Max_X - k) * m_Map.TileSize, Top = (m_Map.Max_Y - k) * m_Map.TileSizeY, Bottom = 0, Right = 0, Width = m_Map.TileSize * 2, Height = m_Map.TileSizeY * k };
-        var topRight = new Rectangle { Left = (m_Map.Max_X - k) * m_Map.TileSize, Top = 0, Bottom = 0, Right = 0, Width = m_Map.TileSize * 2, Height = m_Map.TileSizeY * k };
-        var bottomLeft = new Rectangle { Left = (k - 2) * m_Map.TileSize, Top = 0, Bottom = 0, Right = 0, Width = m_Map.TileSize * 2, Height = m_Map.TileSizeY * k };
-        var bottomRight = new Rectangle { Left = (k - 2) * m_Map.TileSize, Top = (m_Map.Max_Y - k) * m_Map.TileSizeY, Bottom = 0, Right = 0, Width = m_Map.TileSize * 2, Height = m_Map.TileSizeY * k };
+        var topLeft = new Rectangle { Left = (m_Map.Max_X - guardSize) * m_Map.TileSize, Top = (m_Map.Max_Y - guardSize) * m_Map.TileSizeY, Bottom = 0, Right = 0, Width = m_Map.TileSize * 2, Height = m_Map.TileSizeY * guardSize };
+        var topRight = new Rectangle { Left = (m_Map.Max_X - guardSize) * m_Map.TileSize, Top = 0, Bottom = 0, Right = 0, Width = m_Map.TileSize * 2, Height = m_Map.TileSizeY * guardSize };
+        var bottomLeft = new Rectangle { Left = (guardSize - 2) * m_Map.TileSize, Top = 0, Bottom = 0, Right = 0, Width = m_Map.TileSize * 2, Height = m_Map.TileSizeY * guardSize };
+        var bottomRight = new Rectangle { Left = (guardSize - 2) * m_Map.TileSize, Top = (m_Map.Max_Y - guardSize) * m_Map.TileSizeY, Bottom = 0, Right = 0, Width = m_Map.TileSize * 2, Height = m_Map.TileSizeY * guardSize };
 
         // We don't want the ball go outside the window
         if (imageRec.IntersectsWith(topLeft) || imageRec.IntersectsWith(topRight) || imageRec.IntersectsWith(bottomLeft) || imageRec.IntersectsWith(bottomRight))

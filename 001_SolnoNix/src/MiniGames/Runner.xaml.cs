@@ -43,7 +43,7 @@ namespace SolnoNix.MiniGames
         #endregion
 
         #region VARIABLES
-        List<Image> m_T = new List<Image>();
+        List<Image> m_GroundImages = new List<Image>();
         bool m_Won;
         bool m_Finished;
         int m_Difficult;
@@ -184,7 +184,7 @@ namespace SolnoNix.MiniGames
                         InputTransparent = true
                     };
                     PnlGameBoard.Children.Add(img);
-                    m_T.Add(img);
+                    m_GroundImages.Add(img);
                 } // for i
 
                 m_Player.PlayerStand = Classes.MinigameMapHandler.GetPlayerAnim(Classes.MinigameMapHandler.PlayerGFX.Standing);
@@ -473,7 +473,7 @@ namespace SolnoNix.MiniGames
                                 // is shown.
                                 if (Classes.Globals.IsOdd(m_TimeCounter))
                                 {
-                                    foreach (Image img in m_T)
+                                    foreach (Image img in m_GroundImages)
                                     {
                                         img.Margin = new Thickness(img.Margin.Left - m_Map.TileSize, img.Margin.Top, 0, 0);
                                     }
@@ -481,10 +481,10 @@ namespace SolnoNix.MiniGames
                                     // against a 50-tile board. Once the last image's left edge is
                                     // back inside the board width, the strip is laid out again
                                     // from 0, so the scroll loops without a gap.
-                                    if (m_T.LastOrDefault().Margin.Left <= m_Map.BoardWidth)
+                                    if (m_GroundImages.LastOrDefault().Margin.Left <= m_Map.BoardWidth)
                                     {
                                         int t = 0;
-                                        foreach (Image img in m_T)
+                                        foreach (Image img in m_GroundImages)
                                         {
                                             img.Margin = new Thickness(t, img.Margin.Top, 0, 0);
                                             t += (int)img.WidthRequest;
@@ -858,7 +858,7 @@ namespace SolnoNix.MiniGames
                         }
                     } // foreach
 
-                    if (intersected) {; }
+                    if (intersected) { }
                     else
                     {
                         // The floor is Max_Y - PlayerHeight - 4. The player is snapped to one row
@@ -953,13 +953,13 @@ namespace SolnoNix.MiniGames
 
                         // The ground strip is 4 rows high. The start Y below uses the same 4, so
                         // the player starts resting on it.
-                        int wid = 4;
+                        int groundRows = 4;
                         int lastX = 0;
 
-                        foreach (Image img in m_T)
+                        foreach (Image img in m_GroundImages)
                         {
                             img.WidthRequest = m_Map.TileSize * 6;
-                            img.HeightRequest = m_Map.TileSizeY * wid;
+                            img.HeightRequest = m_Map.TileSizeY * groundRows;
                             img.Margin = new Thickness(lastX, height - img.HeightRequest, 0, 0);
                             lastX += (int)img.WidthRequest;
                         }
@@ -976,7 +976,7 @@ namespace SolnoNix.MiniGames
                         if (m_Map.IsFirstStartup) // startpos
                         {
                             m_Player.X = m_Map.PlayerStartPosition;
-                            m_Player.Y = m_Map.Max_Y - wid;
+                            m_Player.Y = m_Map.Max_Y - groundRows;
                             m_Map.IsFirstStartup = false;
                         }
                     }

@@ -99,9 +99,9 @@ namespace SolnoNix.MiniGames
 
                                 LblTimer.Text = (m_TimeStarted.ElapsedMilliseconds/1000.0).ToString("0.00");
                             }
-                            catch (Exception sss)
+                            catch (Exception ex)
                             {
-                                Globals.Log("Timing.GameLoop() " + sss);
+                                Globals.Log("Timing.GameLoop() " + ex);
                             }
                             
                         });
@@ -117,9 +117,9 @@ namespace SolnoNix.MiniGames
                         // delay, while HitTime comes straight from the stopwatch.
                         await Task.Delay(10);
                     }
-                    catch (Exception ss)
+                    catch (Exception ex)
                     {
-                        Globals.Log("Timing.GameLoop() outer " + ss);
+                        Globals.Log("Timing.GameLoop() outer " + ex);
                     }
                    
                 }
@@ -166,8 +166,7 @@ namespace SolnoNix.MiniGames
         /// </summary>
         GameObject GetNextTime()
         {
-            var res = m_Times.Where(s => s.Finished == false).FirstOrDefault();
-            return res;
+            return m_Times.Where(s => s.Finished == false).FirstOrDefault();
         }
 
         private void Finish_Released(object sender, EventArgs e)
@@ -237,7 +236,7 @@ namespace SolnoNix.MiniGames
             {
                 if (res.Result <= m_Hard)
                 {
-                    res.Won = true; ;
+                    res.Won = true;
                 }
                 else
                 {
@@ -457,9 +456,9 @@ namespace SolnoNix.MiniGames
                 PnlGameLoop.IsVisible = true;
                 LoadNext();
             }
-            catch (Exception ss)
+            catch (Exception ex)
             {
-                Globals.Log("Timing.BeginGame() " + ss);
+                Globals.Log("Timing.BeginGame() " + ex);
             }
         }
 
@@ -512,9 +511,9 @@ namespace SolnoNix.MiniGames
 
 
             }
-            catch (Exception ss)
+            catch (Exception ex)
             {
-                Globals.Log("Timing.OnAppearing() " + ss);
+                Globals.Log("Timing.OnAppearing() " + ex);
             }
             
         }
