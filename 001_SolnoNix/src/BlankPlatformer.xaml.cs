@@ -1,4 +1,16 @@
-using System; using System.Collections.Generic; using System.Linq; using System.Text; using System.Threading.Tasks; using Xamarin.Forms; using Xamarin.Forms.Xaml; using System.Diagnostics; using SolnoNix.Classes; using Plugin.Messaging;  namespace SolnoNix.MiniGames {
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System.Diagnostics;
+using SolnoNix.Classes;
+using Plugin.Messaging;
+
+namespace SolnoNix.MiniGames
+{
 	public partial class BlankPlatformer : ContentPage
 	{
 

@@ -66,9 +66,7 @@ namespace SolnoNix
                         if (   count == 3
                             || MainPage.Navigation.NavigationStack[count - 1].GetType() == typeof(GameScreen))
                         {
-                            string current = previous;
-                            string thePrevious = PreviousPage;
-                            Globals.Log("Hide Page, but is on GameScreen. current: " + current + " thePrevious: " + thePrevious);
+                            Globals.Log("Hide Page, but is on GameScreen. current: " + previous + " thePrevious: " + PreviousPage);
                             return;
                         }
                     }

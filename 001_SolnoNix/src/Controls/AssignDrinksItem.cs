@@ -80,13 +80,13 @@ namespace SolnoNix.Controls
             MyContainer.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(15, GridUnitType.Star) });
             MyContainer.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            Grid camgrid = new Grid()
+            Grid assignGrid = new Grid()
             {
                 VerticalOptions = LayoutOptions.Start,
             };
-            camgrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            camgrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(20, GridUnitType.Star) });
-            camgrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            assignGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            assignGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(20, GridUnitType.Star) });
+            assignGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
             ImageAssign = new ImageEx()
             {
@@ -95,11 +95,11 @@ namespace SolnoNix.Controls
                 Aspect = Aspect.AspectFit,
                 Source = ImageHandler.GetImage(ImageHandler.Images.btn_assign, ImageHandler.ImageType.Buttons)
             };
-            camgrid.Children.Add(ImageAssign, 1, 0);
+            assignGrid.Children.Add(ImageAssign, 1, 0);
             // The assign button takes column 4 and spans all three rows, so it is centred on the
             // whole row height.
-            ContentGrid.Children.Add(camgrid, 4, 0);
-            Grid.SetRowSpan(camgrid, 3);
+            ContentGrid.Children.Add(assignGrid, 4, 0);
+            Grid.SetRowSpan(assignGrid, 3);
 
             LblPlayer = new Label()
             {

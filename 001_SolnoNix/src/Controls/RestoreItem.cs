@@ -111,7 +111,6 @@ namespace SolnoNix.Controls
             m_LastRestore = DateTime.Now;
             try
             {
-                var _this = __this;
                 // StartNew with an async lambda returns a Task<Task>; awaiting it waits only until
                 // the lambda's first await, so exceptions from Restore or the handlers do not
                 // reach the catch below.

@@ -186,12 +186,12 @@ namespace SolnoNix.Pages
             else
             {
                 // Start the game screen
-                GameScreen gIN;
-                gIN = new GameScreen();       
+                GameScreen gameScreen;
+                gameScreen = new GameScreen();
                 // Turn must be set before StartGame runs.
                 Globals.WhosTurn = 1;         
-                PageHandler.ShowPage(gIN);
-                gIN.StartGame();
+                PageHandler.ShowPage(gameScreen);
+                gameScreen.StartGame();
 
 
                 // Clear
