@@ -1,4 +1,4 @@
-// Stand-in for the Android API members that 002_SolnoNixDroid calls (Android.*, Java.*,
+// Stand-in for the Android API members that SolnoNix.Droid calls (Android.*, Java.*,
 // Plugin.CurrentActivity, Facebook app events, the billing plugin's activity-result hook and the
 // AppRater plugin's Android part). Assets, the media player and the crash-log folder work on real
 // files; sounds, dialogs and app events are printed.
@@ -190,7 +190,7 @@ namespace Android.Content.PM
 
 namespace Android.Content.Res
 {
-    /// <summary>The package's assets: 002's Assets folder, copied beside the program.</summary>
+    /// <summary>The package's assets: SolnoNix.Droid's Assets folder, copied beside the program.</summary>
     public class AssetManager
     {
         /// <summary>Throws FileNotFoundException for a missing asset, as on a phone.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms' Android platform: Forms.Init, FormsAppCompatActivity and the image
-// renderer base that 002's ImageExRenderer derives from. Forms.Init gives Forms its platform
+// renderer base that SolnoNix.Droid's ImageExRenderer derives from. Forms.Init gives Forms its platform
 // services (RuntimePlatform "Android", idiom Phone, one phone-sized screen, the main loop of Phone
 // for timers, BeginInvokeOnMainThread and the animation ticker), starts Forms' pending-layout queue
 // afresh as a new process would, and registers the renderers and dependencies of the loaded

@@ -1,5 +1,5 @@
 // Stand-in for Plugin.Share and Plugin.Messaging: sharing and e-mail are device features, so these
-// print what would be shared or mailed. Only the members that 001 calls.
+// print what would be shared or mailed. Only the members that SolnoNix calls.
 using System;
 using System.Threading.Tasks;
 using Plugin.Share.Abstractions;
